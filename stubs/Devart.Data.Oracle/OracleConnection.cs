@@ -1,0 +1,192 @@
+// Stand-in for the provider runtime's OracleConnection. No Oracle server can be had here: each
+// server is a SQLite database file NAME.db in the folder that ORACLE_STANDIN_DIR names (default:
+// oracle-standin under the temp folder). Accounts are the rows of all_users in that file.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using Mono.Data.Sqlite;
+
+namespace Devart.Data.Oracle
+{
+  public class OracleConnection : DbConnection
+  {
+    readonly OracleConnectionStringBuilder builder = new OracleConnectionStringBuilder();
+    SqliteConnection inner;
+
+    static OracleConnection()
+    {
+      OracleDialect.RegisterFunctions();
+    }
+
+    public OracleConnection() { }
+
+    public OracleConnection(string connectionString)
+    {
+      ConnectionString = connectionString;
+    }
+
+    /// <summary>The folder that holds one database file per server.</summary>
+    public static string DataFolder
+    {
+      get
+      {
+        string folder = Environment.GetEnvironmentVariable("ORACLE_STANDIN_DIR");
+        return string.IsNullOrEmpty(folder) ? Path.Combine(Path.GetTempPath(), "oracle-standin") : folder;
+      }
+    }
+
+    /// <summary>The servers known here: the database files of the data folder.</summary>
+    public static string[] GetServerList(string home)
+    {
+      if (!Directory.Exists(DataFolder))
+        return new string[0];
+      return Directory.GetFiles(DataFolder, "*.db").Select(Path.GetFileNameWithoutExtension).OrderBy(s => s).ToArray();
+    }
+
+    public override string ConnectionString
+    {
+      get { return builder.ConnectionString; }
+      set { builder.ConnectionString = value; }
+    }
+
+    public string UserId { get { return builder.UserId; } set { builder.UserId = value; } }
+    public string Password { get { return builder.Password; } set { builder.Password = value; } }
+    public string Server { get { return builder.Server; } set { builder.Server = value; } }
+    public bool Direct { get { return builder.Direct; } set { builder.Direct = value; } }
+    public int Port { get { return builder.Port; } set { builder.Port = value; } }
+    public string Sid { get { return builder.Sid; } set { builder.Sid = value; } }
+    public string Home { get { return builder.Home; } set { builder.Home = value; } }
+
+    /// <summary>In Direct mode Server is a host name, so the database is named by the Sid.</summary>
+    string DatabaseName { get { return Direct ? Sid : Server; } }
+
+    public override string Database { get { return State == ConnectionState.Open ? CurrentUser : UserId; } }
+    public override string DataSource { get { return DatabaseName; } }
+    public override string ServerVersion { get { return inner != null ? "SQLite " + inner.ServerVersion : null; } }
+    public override ConnectionState State { get { return inner != null ? ConnectionState.Open : ConnectionState.Closed; } }
+
+    /// <summary>The account's name as all_users stores it: the value of USER.</summary>
+    internal string CurrentUser { get; private set; }
+
+    internal SqliteConnection Inner
+    {
+      get
+      {
+        if (inner == null)
+          throw new InvalidOperationException("Connection must be opened.");
+        return inner;
+      }
+    }
+
+    public override void Open()
+    {
+      if (inner != null)
+        throw new InvalidOperationException("Connection is already open.");
+      string file = Path.Combine(DataFolder, (DatabaseName ?? "") + ".db");
+      if (string.IsNullOrEmpty(DatabaseName) || !File.Exists(file))
+        throw new OracleException(12154, "ORA-12154: TNS:could not resolve the connect identifier specified");
+      SqliteConnection connection = new SqliteConnection("Data Source=" + file);
+      connection.Open();
+      try
+      {
+        string user = LogOn(connection);
+        if (user == null)
+          throw new OracleException(1017, "ORA-01017: invalid username/password; logon denied");
+        OracleDialect.PrepareSession(connection, user);
+        CurrentUser = user;
+      }
+      catch
+      {
+        connection.Dispose();
+        throw;
+      }
+      inner = connection;
+      OnStateChange(new StateChangeEventArgs(ConnectionState.Closed, ConnectionState.Open));
+    }
+
+    string LogOn(SqliteConnection connection)
+    {
+      using (SqliteCommand command = connection.CreateCommand())
+      {
+        command.CommandText = "SELECT username FROM all_users WHERE upper(username) = upper(:u) AND password = :p";
+        command.Parameters.Add(new SqliteParameter("u", UserId ?? ""));
+        command.Parameters.Add(new SqliteParameter("p", Password ?? ""));
+        try
+        {
+          return command.ExecuteScalar() as string;
+        }
+        catch (SqliteException ex)
+        {
+          throw OracleDialect.Translate(ex);
+        }
+      }
+    }
+
+    public override void Close()
+    {
+      if (inner == null)
+        return;
+      inner.Dispose();
+      inner = null;
+      CurrentUser = null;
+      OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
+    }
+
+    public override void ChangeDatabase(string databaseName)
+    {
+      throw new NotSupportedException();
+    }
+
+    public new OracleCommand CreateCommand()
+    {
+      return new OracleCommand(null, this);
+    }
+
+    protected override DbCommand CreateDbCommand()
+    {
+      return CreateCommand();
+    }
+
+    protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
+    {
+      throw new NotSupportedException("Transactions are not supported by the stand-in.");
+    }
+
+    /// <summary>Users: the accounts (NAME, ID, CREATED), optionally restricted by name.</summary>
+    public override DataTable GetSchema(string collectionName, string[] restrictionValues)
+    {
+      string sql;
+      switch ((collectionName ?? "").ToUpperInvariant())
+      {
+        case "USERS":
+          sql = "SELECT username AS NAME, user_id AS ID, created AS CREATED FROM all_users WHERE :name IS NULL OR username = :name ORDER BY username";
+          break;
+        default:
+          throw new ArgumentException("The requested collection (" + collectionName + ") is not defined.");
+      }
+      OracleCommand command = new OracleCommand(sql, this);
+      command.Parameters.Add("name", restrictionValues != null && restrictionValues.Length > 0 ? (object)restrictionValues[0] : DBNull.Value);
+      DataTable table = new DataTable(collectionName);
+      using (DbDataReader reader = command.ExecuteReader())
+        table.Load(reader);
+      return table;
+    }
+
+    public override DataTable GetSchema(string collectionName)
+    {
+      return GetSchema(collectionName, null);
+    }
+
+    protected override DbProviderFactory DbProviderFactory { get { return OracleProviderFactory.Instance; } }
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+        Close();
+      base.Dispose(disposing);
+    }
+  }
+}

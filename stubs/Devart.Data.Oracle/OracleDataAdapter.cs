@@ -1,0 +1,35 @@
+// Stand-in for the provider runtime's OracleDataAdapter.
+using System.Data;
+using System.Data.Common;
+
+namespace Devart.Data.Oracle
+{
+  public class OracleDataAdapter : DbDataAdapter
+  {
+    public OracleDataAdapter() { }
+
+    public OracleDataAdapter(OracleCommand selectCommand)
+    {
+      SelectCommand = selectCommand;
+    }
+
+    public OracleDataAdapter(string selectCommandText, OracleConnection selectConnection)
+      : this(new OracleCommand(selectCommandText, selectConnection)) { }
+
+    public OracleDataAdapter(string selectCommandText, string selectConnectionString)
+      : this(selectCommandText, new OracleConnection(selectConnectionString)) { }
+
+    public new OracleCommand SelectCommand { get { return (OracleCommand)base.SelectCommand; } set { base.SelectCommand = value; } }
+    public new OracleCommand InsertCommand { get { return (OracleCommand)base.InsertCommand; } set { base.InsertCommand = value; } }
+    public new OracleCommand UpdateCommand { get { return (OracleCommand)base.UpdateCommand; } set { base.UpdateCommand = value; } }
+    public new OracleCommand DeleteCommand { get { return (OracleCommand)base.DeleteCommand; } set { base.DeleteCommand = value; } }
+
+    public event System.EventHandler<RowUpdatingEventArgs> RowUpdating;
+
+    protected override void OnRowUpdating(RowUpdatingEventArgs value)
+    {
+      if (RowUpdating != null)
+        RowUpdating(this, value);
+    }
+  }
+}
