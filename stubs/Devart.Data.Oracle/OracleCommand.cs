@@ -119,6 +119,8 @@ namespace Devart.Data.Oracle
 
     public override int ExecuteNonQuery()
     {
+      if (OracleDialect.IsTransactionEnd(CommandText))
+        return 0; // the stand-in runs in autocommit mode only
       using (SqliteCommand command = CreateSqliteCommand())
       {
         try

@@ -12,3 +12,4 @@ CREATE TABLE all_arguments (
   data_type TEXT, in_out TEXT DEFAULT 'IN', data_length INTEGER, data_precision INTEGER, data_scale INTEGER,
   default_value TEXT, default_length INTEGER, type_owner TEXT, type_name TEXT, type_subname TEXT, pls_type TEXT
 );
+CREATE TABLE sys_alerts (id INTEGER PRIMARY KEY AUTOINCREMENT, name TEXT, message TEXT);

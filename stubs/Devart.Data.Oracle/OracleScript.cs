@@ -1,0 +1,28 @@
+// Stand-in for the provider runtime's OracleScript: runs a script's statements on an OracleConnection.
+using System.Data.Common;
+using Devart.Common;
+
+namespace Devart.Data.Oracle
+{
+  public class OracleScript : DbScript
+  {
+    public OracleScript() { }
+
+    public OracleScript(string scriptText, OracleConnection connection)
+    {
+      ScriptText = scriptText;
+      Connection = connection;
+    }
+
+    public new OracleConnection Connection
+    {
+      get { return (OracleConnection)base.Connection; }
+      set { base.Connection = value; }
+    }
+
+    protected override DbCommand CreateCommand(string text)
+    {
+      return new OracleCommand(text, Connection);
+    }
+  }
+}
