@@ -15,7 +15,7 @@ namespace Devart.Data.Oracle
 
     static readonly Regex CurrentSchema = new Regex(@"\bSYS_CONTEXT\s*\(\s*'USERENV'\s*,\s*'CURRENT_SCHEMA'\s*\)", RegexOptions.IgnoreCase);
     static readonly Regex SysPrefix = new Regex(@"\bsys\.", RegexOptions.IgnoreCase);
-    static readonly Regex User = new Regex(@"(?<![\w.])USER\b(?!\s*\.)", RegexOptions.IgnoreCase);
+    static readonly Regex User = new Regex(@"(?<![\w.:])USER\b(?!\s*\.)", RegexOptions.IgnoreCase);
     static readonly Regex TransactionEnd = new Regex(@"^\s*(COMMIT|ROLLBACK)\s*;?\s*$", RegexOptions.IgnoreCase);
     static readonly Regex PlSql = new Regex(@"^\s*(BEGIN|DECLARE)\b", RegexOptions.IgnoreCase);
 
