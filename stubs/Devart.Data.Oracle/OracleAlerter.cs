@@ -8,6 +8,8 @@ using System.Threading;
 
 namespace Devart.Data.Oracle
 {
+  [Designer("Devart.Data.Oracle.Design.OracleAlerterDesigner, Devart.Data.Oracle.Design")]
+  [System.ComponentModel.Design.Serialization.DesignerSerializer("Devart.Data.Oracle.Design.OracleAlerterSerializer, Devart.Data.Oracle.Design", "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design")]
   public class OracleAlerter : Component
   {
     readonly object sync = new object();

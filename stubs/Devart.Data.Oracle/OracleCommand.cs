@@ -3,12 +3,15 @@
 // not run by the stand-in and is reported as an OracleException.
 using System;
 using System.ComponentModel;
+using System.ComponentModel.Design.Serialization;
+using System.Drawing.Design;
 using System.Data;
 using System.Data.Common;
 using Mono.Data.Sqlite;
 
 namespace Devart.Data.Oracle
 {
+  [DesignerSerializer("Devart.Data.Oracle.Design.OracleCommandSerializer, Devart.Data.Oracle.Design", "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design")]
   public class OracleCommand : DbCommand
   {
     readonly OracleParameterCollection parameters = new OracleParameterCollection();
@@ -28,6 +31,7 @@ namespace Devart.Data.Oracle
       Connection = connection;
     }
 
+    [Editor("Devart.Data.Oracle.Design.OracleCommandTextEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public override string CommandText { get { return commandText; } set { commandText = value ?? ""; } }
     public override int CommandTimeout { get; set; } = 30;
     public override CommandType CommandType { get; set; } = CommandType.Text;
@@ -38,6 +42,7 @@ namespace Devart.Data.Oracle
     protected override DbConnection DbConnection { get { return Connection; } set { Connection = (OracleConnection)value; } }
 
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
+    [Editor("Devart.Data.Oracle.Design.OracleCommandParametersEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public new OracleParameterCollection Parameters { get { return parameters; } }
     protected override DbParameterCollection DbParameterCollection { get { return parameters; } }
 

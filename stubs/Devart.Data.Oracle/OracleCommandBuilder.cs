@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 
 namespace Devart.Data.Oracle
 {
+  [System.ComponentModel.Designer("Devart.Data.Oracle.Design.OracleCommandBuilderDesigner, Devart.Data.Oracle.Design")]
   public class OracleCommandBuilder : DbCommandBuilder
   {
     static readonly Regex Placeholder = new Regex(@"'[^']*'|""[^""]*""|(?<!:):([A-Za-z_]\w*)");

@@ -3,7 +3,9 @@
 // oracle-standin under the temp folder). Accounts are the rows of all_users in that file.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
+using System.Drawing.Design;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
@@ -11,6 +13,7 @@ using Mono.Data.Sqlite;
 
 namespace Devart.Data.Oracle
 {
+  [Designer("Devart.Common.Design.ConnectionDesigner, Devart.Data.Oracle.Design")]
   public class OracleConnection : DbConnection
   {
     readonly OracleConnectionStringBuilder builder = new OracleConnectionStringBuilder();
@@ -38,14 +41,31 @@ namespace Devart.Data.Oracle
       }
     }
 
-    /// <summary>The servers known here: the database files of the data folder.</summary>
+    /// <summary>The servers known to a home: the database files of its folder ("" is the data folder itself).</summary>
     public static string[] GetServerList(string home)
     {
-      if (!Directory.Exists(DataFolder))
+      string folder = Path.Combine(DataFolder, home ?? "");
+      if (!Directory.Exists(folder))
         return new string[0];
-      return Directory.GetFiles(DataFolder, "*.db").Select(Path.GetFileNameWithoutExtension).OrderBy(s => s).ToArray();
+      return Directory.GetFiles(folder, "*.db").Select(Path.GetFileNameWithoutExtension).OrderBy(s => s).ToArray();
     }
 
+    /// <summary>The client homes: the subfolders of the data folder.</summary>
+    public static OracleHome[] Homes
+    {
+      get
+      {
+        if (!Directory.Exists(DataFolder))
+          return new OracleHome[0];
+        return Directory.GetDirectories(DataFolder).Select(d => new OracleHome(Path.GetFileName(d))).OrderBy(h => h.Name).ToArray();
+      }
+    }
+
+    /// <summary>The component's name in its container.</summary>
+    [Browsable(false)]
+    public string Name { get { return Site != null ? Site.Name : null; } }
+
+    [Editor("Devart.Data.Oracle.Design.OracleConnectionStringEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public override string ConnectionString
     {
       get { return builder.ConnectionString; }
@@ -54,14 +74,18 @@ namespace Devart.Data.Oracle
 
     public string UserId { get { return builder.UserId; } set { builder.UserId = value; } }
     public string Password { get { return builder.Password; } set { builder.Password = value; } }
+    [Editor("Devart.Data.Oracle.Design.OracleConnectionServerEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public string Server { get { return builder.Server; } set { builder.Server = value; } }
     public bool Direct { get { return builder.Direct; } set { builder.Direct = value; } }
     public int Port { get { return builder.Port; } set { builder.Port = value; } }
     public string Sid { get { return builder.Sid; } set { builder.Sid = value; } }
+    [Editor("Devart.Data.Oracle.Design.OracleConnectionHomeEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public string Home { get { return builder.Home; } set { builder.Home = value; } }
 
     /// <summary>In Direct mode Server is a host name, so the database is named by the Sid.</summary>
     string DatabaseName { get { return Direct ? Sid : Server; } }
+
+    string DatabaseFile { get { return Path.Combine(DataFolder, Direct ? "" : Home ?? "", (DatabaseName ?? "") + ".db"); } }
 
     public override string Database { get { return State == ConnectionState.Open ? CurrentUser : UserId; } }
     public override string DataSource { get { return DatabaseName; } }
@@ -84,8 +108,8 @@ namespace Devart.Data.Oracle
     public override void Open()
     {
       if (inner != null)
-        throw new InvalidOperationException("Connection is already open.");
-      string file = Path.Combine(DataFolder, (DatabaseName ?? "") + ".db");
+        return; // opening an open connection does nothing, as the design-time code expects
+      string file = DatabaseFile;
       if (string.IsNullOrEmpty(DatabaseName) || !File.Exists(file))
         throw new OracleException(12154, "ORA-12154: TNS:could not resolve the connect identifier specified");
       SqliteConnection connection = new SqliteConnection("Data Source=" + file);
@@ -155,7 +179,10 @@ namespace Devart.Data.Oracle
       throw new NotSupportedException("Transactions are not supported by the stand-in.");
     }
 
-    /// <summary>Users: the accounts (NAME, ID, CREATED), optionally restricted by name.</summary>
+    /// <summary>
+    /// Users: the accounts (NAME, ID, CREATED), restricted by name; Tables (OWNER, TABLE_NAME) and
+    /// Views (OWNER, VIEW_NAME) from the dictionary, restricted by owner and name.
+    /// </summary>
     public override DataTable GetSchema(string collectionName, string[] restrictionValues)
     {
       string sql;
@@ -164,15 +191,29 @@ namespace Devart.Data.Oracle
         case "USERS":
           sql = "SELECT username AS NAME, user_id AS ID, created AS CREATED FROM all_users WHERE :name IS NULL OR username = :name ORDER BY username";
           break;
+        case "TABLES":
+          sql = "SELECT owner AS OWNER, table_name AS TABLE_NAME FROM all_all_tables WHERE (:owner IS NULL OR owner = :owner) AND (:name IS NULL OR table_name = :name) ORDER BY owner, table_name";
+          break;
+        case "VIEWS":
+          sql = "SELECT owner AS OWNER, object_name AS VIEW_NAME FROM all_objects WHERE object_type = 'VIEW' AND (:owner IS NULL OR owner = :owner) AND (:name IS NULL OR object_name = :name) ORDER BY owner, object_name";
+          break;
         default:
           throw new ArgumentException("The requested collection (" + collectionName + ") is not defined.");
       }
       OracleCommand command = new OracleCommand(sql, this);
-      command.Parameters.Add("name", restrictionValues != null && restrictionValues.Length > 0 ? (object)restrictionValues[0] : DBNull.Value);
+      bool named = collectionName.ToUpperInvariant() == "USERS";
+      command.Parameters.Add("name", Restriction(restrictionValues, named ? 0 : 1));
+      if (!named)
+        command.Parameters.Add("owner", Restriction(restrictionValues, 0));
       DataTable table = new DataTable(collectionName);
       using (DbDataReader reader = command.ExecuteReader())
         table.Load(reader);
       return table;
+    }
+
+    static object Restriction(string[] values, int index)
+    {
+      return values != null && values.Length > index && values[index] != null ? (object)values[index] : DBNull.Value;
     }
 
     public override DataTable GetSchema(string collectionName)

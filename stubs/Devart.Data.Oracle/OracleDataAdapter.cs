@@ -1,5 +1,7 @@
 // Stand-in for the provider runtime's OracleDataAdapter.
+using System.ComponentModel;
 using System.Data;
+using System.Drawing.Design;
 using System.Data.Common;
 
 namespace Devart.Data.Oracle
@@ -19,9 +21,13 @@ namespace Devart.Data.Oracle
     public OracleDataAdapter(string selectCommandText, string selectConnectionString)
       : this(selectCommandText, new OracleConnection(selectConnectionString)) { }
 
+    [Editor("Devart.Data.Oracle.Design.OracleCommandEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public new OracleCommand SelectCommand { get { return (OracleCommand)base.SelectCommand; } set { base.SelectCommand = value; } }
+    [Editor("Devart.Data.Oracle.Design.OracleCommandEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public new OracleCommand InsertCommand { get { return (OracleCommand)base.InsertCommand; } set { base.InsertCommand = value; } }
+    [Editor("Devart.Data.Oracle.Design.OracleCommandEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public new OracleCommand UpdateCommand { get { return (OracleCommand)base.UpdateCommand; } set { base.UpdateCommand = value; } }
+    [Editor("Devart.Data.Oracle.Design.OracleCommandEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public new OracleCommand DeleteCommand { get { return (OracleCommand)base.DeleteCommand; } set { base.DeleteCommand = value; } }
 
     public event System.EventHandler<RowUpdatingEventArgs> RowUpdating;

@@ -105,6 +105,41 @@ namespace Devart.Data.Oracle
     public override bool SourceColumnNullMapping { get; set; }
     public override DataRowVersion SourceVersion { get; set; } = DataRowVersion.Current;
 
+    /// <summary>The owner-qualified type of an Object, Array or Table parameter.</summary>
+    public string ObjectTypeName { get; set; } = "";
+
+    /// <summary>The element count of an array-bound value; its elements are reached through the indexer.</summary>
+    public int ArrayLength
+    {
+      get { return value is object[] ? ((object[])value).Length : 0; }
+      set
+      {
+        if (value < 0)
+          throw new ArgumentOutOfRangeException("ArrayLength", "Array length must not be negative.");
+        if (value == 0)
+        {
+          if (this.value is object[])
+            this.value = null;
+          return;
+        }
+        object[] items = new object[value];
+        if (this.value is object[])
+          Array.Copy((object[])this.value, items, Math.Min(value, ((object[])this.value).Length));
+        this.value = items;
+      }
+    }
+
+    public object this[int index]
+    {
+      get { return value is object[] ? ((object[])value)[index] : null; }
+      set
+      {
+        if (!(this.value is object[]))
+          this.value = new object[index + 1];
+        ((object[])this.value)[index] = value;
+      }
+    }
+
     /// <summary>The name as a SQL placeholder uses it, without the colon.</summary>
     internal string PlainName { get { return parameterName.TrimStart(':'); } }
 

@@ -6,6 +6,13 @@ namespace Devart.Data.Oracle
 {
   public class OracleScript : DbScript
   {
+    [System.ComponentModel.Editor("Devart.Data.Oracle.Design.OracleScriptTextEditor, Devart.Data.Oracle.Design", typeof(System.Drawing.Design.UITypeEditor))]
+    public new string ScriptText
+    {
+      get { return base.ScriptText; }
+      set { base.ScriptText = value; }
+    }
+
     public OracleScript() { }
 
     public OracleScript(string scriptText, OracleConnection connection)

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Data;
 using Devart.Data.Oracle;
+using Devart.Common.Design;
 
 namespace Devart.Data.Oracle.Design
 {
@@ -30,13 +31,13 @@ namespace Devart.Data.Oracle.Design
       base.Dispose(disposing);
     }
 
-    protected override Control CreateArrayEditor()
+    protected override Control CreateEditorControl()
     {
-      OracleDbType type = ((Devart.Data.Oracle.OracleParameter)_value).OracleDbType;
+      OracleDbType type = ((Devart.Data.Oracle.OracleParameter)parameter).OracleDbType;
       // Cursor types always get the grid, even when ArrayLength is zero or less.
-      if (((Devart.Data.Oracle.OracleParameter)_value).ArrayLength <= 0 &&
+      if (((Devart.Data.Oracle.OracleParameter)parameter).ArrayLength <= 0 &&
         type != OracleDbType.Cursor && type != OracleDbType.RefCursor)
-        return base.CreateArrayEditor();
+        return base.CreateEditorControl();
 
       if (type == OracleDbType.Cursor || type == OracleDbType.RefCursor)
       {
@@ -58,29 +59,29 @@ namespace Devart.Data.Oracle.Design
       return dataGrid;
     }
 
-    protected override void LoadArrayRows()
+    protected override void LoadValue()
     {
-      OracleParameter parameter = (OracleParameter)_value;
-      OracleDbType type = ((Devart.Data.Oracle.OracleParameter)_value).OracleDbType;
+      OracleParameter parameter = (OracleParameter)this.parameter;
+      OracleDbType type = ((Devart.Data.Oracle.OracleParameter)parameter).OracleDbType;
       if (parameter.ArrayLength <= 0 &&
         type != OracleDbType.Cursor && type != OracleDbType.RefCursor)
       {
-        base.LoadArrayRows();
+        base.LoadValue();
         return;
       }
 
       for (int i = 0; i < parameter.ArrayLength; i++)
       {
-        ArrayItemValue paramValue;
+        SpecificValue paramValue;
         if (parameter.Value != null)
         {
-          paramValue = new ArrayItemValue(parameter.OracleDbType, parameter[i]);
+          paramValue = new SpecificValue(parameter.OracleDbType, parameter[i]);
           // DBNull becomes null, so the row shows an empty cell and counts as empty when saving.
           if (paramValue.NativeValue == DBNull.Value)
             paramValue.NativeValue = null;
         }
         else
-          paramValue = new ArrayItemValue(parameter.OracleDbType, null);
+          paramValue = new SpecificValue(parameter.OracleDbType, null);
 
         DataRow newRow = DataTable.NewRow();
         if (paramValue.NativeValue == null)
@@ -98,14 +99,14 @@ namespace Devart.Data.Oracle.Design
       dataGrid.DataSource = DataTable.DefaultView;
     }
 
-    protected override void SaveArrayValues()
+    protected override void SaveValue()
     {
-      OracleParameter parameter = (OracleParameter)_value;
-      OracleDbType type = ((Devart.Data.Oracle.OracleParameter)_value).OracleDbType;
+      OracleParameter parameter = (OracleParameter)this.parameter;
+      OracleDbType type = ((Devart.Data.Oracle.OracleParameter)parameter).OracleDbType;
       if (parameter.ArrayLength <= 0 &&
           type != OracleDbType.Cursor && type != OracleDbType.RefCursor)
       {
-        base.SaveArrayValues();
+        base.SaveValue();
         return;
       }
 
@@ -114,7 +115,7 @@ namespace Devart.Data.Oracle.Design
       {
         bool allNull = true;
         foreach (DataRow row in DataTable.Rows)
-          if (((ArrayItemValue)row[NativeColumn]).NativeValue != null)
+          if (((SpecificValue)row[NativeColumn]).NativeValue != null)
           {
             allNull = false;
             break;
@@ -128,7 +129,7 @@ namespace Devart.Data.Oracle.Design
       // The length follows the current row count, so rows added or deleted for cursors carry over.
       parameter.ArrayLength = DataTable.Rows.Count;
       for (int i = 0; i < DataTable.Rows.Count; i++)
-        parameter[i] = ((ArrayItemValue)DataTable.Rows[i][NativeColumn]).NativeValue;
+        parameter[i] = ((SpecificValue)DataTable.Rows[i][NativeColumn]).NativeValue;
     }
 
     protected override void OnHandleCreated(EventArgs e)
@@ -146,23 +147,23 @@ namespace Devart.Data.Oracle.Design
     {
       if (e.Column == this.StrColumn)
       {
-        ArrayItemValue formValue;
+        SpecificValue formValue;
         // Rows added in the grid have no native value yet, so they start as VarChar.
         if (Convert.IsDBNull(e.Row[this.NativeColumn]))
         {
-          formValue = new ArrayItemValue(OracleDbType.VarChar, "");
+          formValue = new SpecificValue(OracleDbType.VarChar, "");
           e.Row[this.NativeColumn] = formValue;
         }
         else
         {
-          formValue = (ArrayItemValue)e.Row[this.NativeColumn];
+          formValue = (SpecificValue)e.Row[this.NativeColumn];
         }
         try
         {
           if (e.ProposedValue == DBNull.Value)
             formValue.NativeValue = null;
           else
-            formValue.FromString((string)e.ProposedValue);
+            formValue.SetString((string)e.ProposedValue);
         }
         catch (Exception ex)
         {
