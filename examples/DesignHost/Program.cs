@@ -4,9 +4,13 @@
 using System;
 using System.ComponentModel;
 using System.ComponentModel.Design;
+using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
+using Devart.Common.Addin;
+using Devart.Common.Design;
 using Devart.Data.Oracle;
+using Devart.Data.Oracle.Design;
 
 public class DesignHostForm : Form
 {
@@ -32,8 +36,58 @@ public class DesignHostForm : Form
     components.Width = 170;
     components.SelectedIndexChanged += delegate { Grid.SelectedObject = components.SelectedItem == null ? null : Host.Container.Components[(string)components.SelectedItem]; };
     Grid.Dock = DockStyle.Fill;
+    Grid.CommandsVisibleIfAvailable = true;
     Grid.Site = new GridSite(Host);
-    Controls.AddRange(new Control[] { Grid, components, toolbox });
+    MenuStrip menu = new MenuStrip();
+    ToolStripMenuItem tools = new ToolStripMenuItem("Tools");
+    tools.DropDownItems.Add("Connect...", null, delegate { if (Selected is OracleConnection) new ConnectForm((OracleConnection)Selected).ShowDialog(this); Grid.Refresh(); });
+    tools.DropDownItems.Add("Rename...", null, delegate { Rename(); });
+    tools.DropDownItems.Add("Project issues...", null, delegate { ShowIssues(); });
+    tools.DropDownItems.Add("Download offer...", null, delegate { new DownloadDialog("http://localhost/", "Data Tools", "1.0", @"Software\DesignHost\DontShowDownload", @"Software\DesignHost\DataTools", null, null).ShowDialog(this); });
+    tools.DropDownItems.Add("Product notice", null, delegate { new ProductMessage(this, 1, null).Show(); });
+    menu.Items.Add(tools);
+    Controls.AddRange(new Control[] { Grid, components, toolbox, menu });
+    MainMenuStrip = menu;
+  }
+
+  IComponent Selected { get { return Grid.SelectedObject as IComponent; } }
+
+  /// <summary>Asks for a new name of the selected component, as the IDE's rename does.</summary>
+  void Rename()
+  {
+    if (Selected == null)
+      return;
+    ObjectNameDialog dialog = new ObjectNameDialog(Selected.GetType().Name, Selected.Site.Name);
+    dialog.OriginalName = Selected.Site.Name;
+    dialog.ObjectName = Selected.Site.Name;
+    if (dialog.ShowDialog(this) != DialogResult.OK)
+      return;
+    components.Items[components.SelectedIndex] = Selected.Site.Name = dialog.ObjectName;
+  }
+
+  /// <summary>Lists the components that lack a connection, as the IDE's project check does.</summary>
+  void ShowIssues()
+  {
+    DataTable issues = new DataTable();
+    issues.Columns.Add("Project", typeof(string));
+    issues.Columns.Add("Type", typeof(int));
+    issues.Columns.Add("Description", typeof(string));
+    issues.Columns.Add("Checked", typeof(bool));
+    issues.Columns.Add("Action", typeof(int));
+    foreach (IComponent component in Host.Container.Components)
+    {
+      System.Reflection.PropertyInfo connection = component.GetType().GetProperty("Connection");
+      if (connection != null && connection.GetValue(component, null) == null)
+        issues.Rows.Add("DesignHost", 2, component.Site.Name + " has no connection.", false, 1);
+      else if (!(component is Form))
+        issues.Rows.Add("DesignHost", 0, component.Site.Name + " is ready.", false, 0);
+    }
+    Form window = new Form { Text = "Project issues", ClientSize = new Size(560, 300) };
+    ProjectIssuesPanel panel = new ProjectIssuesPanel { Dock = DockStyle.Fill };
+    panel.ValidationChanged += delegate(object sender, EventArgs e) { MessageBox.Show(window, (string)((DataRow)((Control)sender).Tag)["Description"], "Fix"); };
+    panel.DataSource = issues;
+    window.Controls.Add(panel);
+    window.ShowDialog(this);
   }
 
   public IDesignerHost Host { get { return (IDesignerHost)Surface.GetService(typeof(IDesignerHost)); } }

@@ -29,9 +29,6 @@ namespace Devart.Data.Oracle
   {
     [Editor("Devart.Data.Oracle.Design.OracleQueuePayloadTypeEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public string PayloadTypeName { get; set; }
-
-    [Editor("Devart.Data.Oracle.Design.OracleQueuePayloadArrayTypeEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
-    public string PayloadArrayTypeName { get; set; }
   }
 
   public class OracleQueueTable : Component
@@ -78,6 +75,10 @@ namespace Devart.Data.Oracle
 
     [Editor("Devart.Data.Oracle.Design.OracleQueueNameEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public string QueueName { get; set; }
+
+    /// <summary>The collection type that carries several payloads in one array enqueue or dequeue.</summary>
+    [Editor("Devart.Data.Oracle.Design.OracleQueuePayloadArrayTypeEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
+    public string PayloadArrayTypeName { get; set; }
   }
 
   [Designer("Devart.Data.Oracle.Design.OracleMonitorDesigner, Devart.Data.Oracle.Design")]

@@ -26,10 +26,7 @@ public class WebProvidersTest
 
   static string Root(string path)
   {
-    string root = AppDomain.CurrentDomain.BaseDirectory;
-    while (!File.Exists(Path.Combine(root, "Directory.Build.props")))
-      root = Path.GetDirectoryName(root);
-    return Path.Combine(root, path);
+    return Path.Combine(StandIn.Root, path);
   }
 
   static T Provider<T>(T provider, string applicationName, params string[] settings) where T : System.Configuration.Provider.ProviderBase
