@@ -2,6 +2,12 @@
 // components, the components placed on the surface, and a property grid in which their editors
 // open as they do in the IDE. The designers come from the components' [Designer] attributes.
 using System;
+using System.CodeDom;
+using System.Collections.Generic;
+using System.ComponentModel.Design.Serialization;
+using System.Data.Common;
+using System.IO;
+using Microsoft.CSharp;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Data;
@@ -45,6 +51,8 @@ public class DesignHostForm : Form
     tools.DropDownItems.Add("Project issues...", null, delegate { ShowIssues(); });
     tools.DropDownItems.Add("Download offer...", null, delegate { new DownloadDialog("http://localhost/", "Data Tools", "1.0", @"Software\DesignHost\DontShowDownload", @"Software\DesignHost\DataTools", null, null).ShowDialog(this); });
     tools.DropDownItems.Add("Product notice", null, delegate { new ProductMessage(this, 1, null).Show(); });
+    tools.DropDownItems.Add("View code", null, delegate { ShowText("Code", SerializeComponents()); });
+    tools.DropDownItems.Add("Generate typed DataSet", null, delegate { GenerateDataSet(); });
     menu.Items.Add(tools);
     Controls.AddRange(new Control[] { Grid, components, toolbox, menu });
     MainMenuStrip = menu;
@@ -63,6 +71,50 @@ public class DesignHostForm : Form
     if (dialog.ShowDialog(this) != DialogResult.OK)
       return;
     components.Items[components.SelectedIndex] = Selected.Site.Name = dialog.ObjectName;
+  }
+
+  /// <summary>The code that the components' serializers write, as the IDE's designer loader asks for it.</summary>
+  public string SerializeComponents()
+  {
+    DesignerSerializationManager manager = new DesignerSerializationManager(Surface);
+    StringWriter code = new StringWriter();
+    using (manager.CreateSession())
+    {
+      ((IDesignerSerializationManager)manager).AddSerializationProvider((IDesignerSerializationProvider)Activator.CreateInstance(
+        typeof(CodeDomSerializer).Assembly.GetType("System.ComponentModel.Design.Serialization.CodeDomSerializationProvider"), true));
+      ((IDesignerSerializationManager)manager).Context.Push(new RootContext(new CodeThisReferenceExpression(), Host.RootComponent));
+      foreach (IComponent component in Host.Container.Components)
+        if (component != Host.RootComponent)
+          foreach (CodeStatement statement in (CodeStatementCollection)((CodeDomSerializer)manager.GetSerializer(component.GetType(), typeof(CodeDomSerializer))).Serialize(manager, component))
+            new CSharpCodeProvider().GenerateCodeFromStatement(statement, code, null);
+    }
+    return code.ToString();
+  }
+
+  /// <summary>Runs the typed DataSet generator on the selected adapter, as the IDE's custom tool does.</summary>
+  void GenerateDataSet()
+  {
+    OracleDataAdapter adapter = Selected as OracleDataAdapter;
+    if (adapter == null || adapter.SelectCommand == null)
+      return;
+    DataSet schema = new DataSet("DataSet1");
+    try
+    {
+      adapter.FillSchema(schema, SchemaType.Source, "Table1");
+    }
+    catch (Exception ex)
+    {
+      MessageBox.Show(this, ex.Message, Text);
+      return;
+    }
+    ShowText("DataSet1", new OracleDataSetGenerator().GenerateCode(schema, "DesignHostData", new Dictionary<string, DbDataAdapter> { { "Table1", adapter } }, new CSharpCodeProvider()));
+  }
+
+  void ShowText(string title, string text)
+  {
+    Form window = new Form { Text = title, ClientSize = new Size(700, 500) };
+    window.Controls.Add(new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, WordWrap = false, Dock = DockStyle.Fill, Text = text.Replace("\n", "\r\n"), Font = new Font(FontFamily.GenericMonospace, 9) });
+    window.ShowDialog(this);
   }
 
   /// <summary>Lists the components that lack a connection, as the IDE's project check does.</summary>

@@ -72,14 +72,21 @@ namespace Devart.Data.Oracle
       set { builder.ConnectionString = value; }
     }
 
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public string UserId { get { return builder.UserId; } set { builder.UserId = value; } }
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public string Password { get { return builder.Password; } set { builder.Password = value; } }
     [Editor("Devart.Data.Oracle.Design.OracleConnectionServerEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public string Server { get { return builder.Server; } set { builder.Server = value; } }
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public bool Direct { get { return builder.Direct; } set { builder.Direct = value; } }
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public int Port { get { return builder.Port; } set { builder.Port = value; } }
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public string Sid { get { return builder.Sid; } set { builder.Sid = value; } }
     [Editor("Devart.Data.Oracle.Design.OracleConnectionHomeEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
+    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public string Home { get { return builder.Home; } set { builder.Home = value; } }
 
     /// <summary>In Direct mode Server is a host name, so the database is named by the Sid.</summary>

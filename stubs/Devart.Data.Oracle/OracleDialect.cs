@@ -108,6 +108,8 @@ namespace Devart.Data.Oracle
         code = 1;
       else if (message.Contains("NOT NULL constraint failed"))
         code = 1400;
+      else if (message.Contains("Insufficient parameters"))
+        code = 1008;
       else if (message.Contains("syntax error"))
         code = 900;
       return new OracleException(code, string.Format("ORA-{0:00000}: {1}", code, message.Replace(Environment.NewLine, " ")), ex);

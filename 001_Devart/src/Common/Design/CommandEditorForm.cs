@@ -30,11 +30,13 @@ namespace Devart.Common.Design
       btCancel.Location = new Point(416, 313);
       tabs.SetBounds(4, 4, 496, 302);
       tabs.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+      // The pages take the tab control's size before the frames fill them, so that the frames'
+      // anchored controls keep their places.
+      tabs.TabPages.AddRange(new TabPage[] { tpText, tpParameters });
       textFrame.Dock = DockStyle.Fill;
       parametersFrame.Dock = DockStyle.Fill;
       tpText.Controls.Add(textFrame);
       tpParameters.Controls.Add(parametersFrame);
-      tabs.TabPages.AddRange(new TabPage[] { tpText, tpParameters });
       btPreview.Text = "Preview...";
       btPreview.SetBounds(8, 313, 90, 23);
       btPreview.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;

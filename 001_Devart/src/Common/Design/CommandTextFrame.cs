@@ -29,6 +29,8 @@ namespace Devart.Common.Design
 
     protected CommandTextFrame()
     {
+      // Sized first: the anchored controls keep their distances to the edges of this size.
+      Size = new Size(481, 278);
       lbConnection.Text = "Connection";
       lbConnection.SetBounds(8, 8, 70, 21);
       cbConnection.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -54,7 +56,6 @@ namespace Devart.Common.Design
       lbError.SetBounds(8, 262, 470, 14);
       lbError.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
       lbError.ForeColor = Color.DarkRed;
-      Size = new Size(481, 278);
       Controls.AddRange(new Control[] { lbConnection, cbConnection, lbCommandType, cbCommandType, rbTables, rbProcedures, cbAllSchemas, lbObjects, lbError });
     }
 

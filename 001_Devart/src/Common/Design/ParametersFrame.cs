@@ -39,6 +39,8 @@ namespace Devart.Common.Design
 
     public ParametersFrame()
     {
+      // Sized first: the anchored controls keep their distances to the edges of this size.
+      Size = new Size(481, 273);
       Control[] details = { lbType, cbType, lbDirection, cbDirection, lbValue, edValue, btValue, cbNull, cbIsNullMapping,
         lbSize, edSize, lbSourceColumn, cbSourceColumn, lbSourceVersion, cbSourceVersion };
       string[] names = { "lbType", "cbType", "lbDirection", "cbDirection", "lbValue", "edValue", "btValue", "cbNull", "cbIsNullMapping",
@@ -112,9 +114,8 @@ namespace Devart.Common.Design
 
       panel1.Name = "panel1";
       panel1.SetBounds(200, 8, 272, 257);
-      panel1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+      panel1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
       panel1.Controls.AddRange(details);
-      Size = new Size(481, 273);
       Controls.AddRange(new Control[] { btRemove, btAdd, lbParameterName, lvParamName, panel1 });
     }
 
