@@ -1,6 +1,8 @@
-// Plays the IDE's form designer: a design surface holding a form, a toolbox of the provider's
-// components, the components placed on the surface, and a property grid in which their editors
-// open as they do in the IDE. The designers come from the components' [Designer] attributes.
+// Plays the IDE's form designer: a design surface holding a form (Form1.cs of a project in a
+// folder, DesignHostProject under the temp folder), a toolbox of the provider's components, the
+// components placed on the surface, and a property grid in which their editors open as they do in
+// the IDE. The designers come from the components' [Designer] attributes, and a component with a
+// [ToolboxItem] is created through that item.
 using System;
 using System.CodeDom;
 using System.Collections.Generic;
@@ -23,7 +25,8 @@ public class DesignHostForm : Form
   static readonly Type[] Toolbox = { typeof(OracleConnection), typeof(OracleCommand), typeof(OracleDataAdapter), typeof(OracleCommandBuilder),
     typeof(OracleScript), typeof(OraclePackage), typeof(OracleLoader), typeof(OracleQueueTable), typeof(OracleQueue), typeof(OracleAlerter), typeof(OracleMonitor) };
 
-  public readonly DesignSurface Surface = new DesignSurface();
+  public readonly DesignSurface Surface;
+  public readonly IdeStandIn.DiskProject Project = new IdeStandIn.DiskProject(Path.Combine(Path.GetTempPath(), "DesignHostProject"), "DesignHostProject", "DesignHostProject");
   public readonly PropertyGrid Grid = new PropertyGrid();
   readonly ListBox toolbox = new ListBox();
   readonly ListBox components = new ListBox();
@@ -32,7 +35,14 @@ public class DesignHostForm : Form
   {
     Text = "DesignHost";
     ClientSize = new Size(900, 600);
+    ServiceContainer services = new ServiceContainer();
+    services.AddService(typeof(EnvDTE.ProjectItem), Project.Item("Form1.cs"));
+    services.AddService(typeof(ITypeResolutionService), new TypeResolution(Project));
+    services.AddService(typeof(INameCreationService), new NameCreation());
+    Surface = new DesignSurface(services);
     Surface.BeginLoad(typeof(Form));
+    Project.ActiveDesigner = Host;
+    ((IComponentChangeService)Host).ComponentAdded += delegate(object sender, ComponentEventArgs e) { components.Items.Add(e.Component.Site.Name); components.SelectedItem = e.Component.Site.Name; };
     toolbox.Dock = DockStyle.Left;
     toolbox.Width = 170;
     foreach (Type type in Toolbox)
@@ -51,6 +61,7 @@ public class DesignHostForm : Form
     tools.DropDownItems.Add("Project issues...", null, delegate { ShowIssues(); });
     tools.DropDownItems.Add("Download offer...", null, delegate { new DownloadDialog("http://localhost/", "Data Tools", "1.0", @"Software\DesignHost\DontShowDownload", @"Software\DesignHost\DataTools", null, null).ShowDialog(this); });
     tools.DropDownItems.Add("Product notice", null, delegate { new ProductMessage(this, 1, null).Show(); });
+    tools.DropDownItems.Add("Migration wizard...", null, delegate { Devart.Data.Oracle.Wizards.OracleMigrWizardLauncherService.ActivateMigrationWizard(Project.Dte, Host, new VsIdeProject(Project.Project), "Form1.cs"); });
     tools.DropDownItems.Add("View code", null, delegate { ShowText("Code", SerializeComponents()); });
     tools.DropDownItems.Add("Generate typed DataSet", null, delegate { GenerateDataSet(); });
     menu.Items.Add(tools);
@@ -144,20 +155,63 @@ public class DesignHostForm : Form
 
   public IDesignerHost Host { get { return (IDesignerHost)Surface.GetService(typeof(IDesignerHost)); } }
 
-  /// <summary>Places a new component on the surface, as dropping it from the toolbox does, and selects it.</summary>
-  public IComponent Add(Type type)
+  /// <summary>Places a new component on the surface, as dropping it from the toolbox does.</summary>
+  public void Add(Type type)
   {
-    int n = 1;
-    string name = char.ToLower(type.Name[0]) + type.Name.Substring(1);
-    while (Host.Container.Components[name + n] != null)
-      n++;
-    IComponent component = Host.CreateComponent(type, name + n);
+    ToolboxItemAttribute item = (ToolboxItemAttribute)TypeDescriptor.GetAttributes(type)[typeof(ToolboxItemAttribute)];
+    if (item != null && item.ToolboxItemType != null && item.ToolboxItemType != typeof(System.Drawing.Design.ToolboxItem))
+    {
+      ((System.Drawing.Design.ToolboxItem)Activator.CreateInstance(item.ToolboxItemType)).CreateComponents(Host);
+      return;
+    }
+    IComponent component = Host.CreateComponent(type);
     IComponentInitializer initializer = Host.GetDesigner(component) as IComponentInitializer;
     if (initializer != null)
       initializer.InitializeNewComponent(null);
-    components.Items.Add(component.Site.Name);
-    components.SelectedItem = component.Site.Name;
-    return component;
+  }
+
+  /// <summary>Names new components after their type, as the IDE does: oracleConnection1, oracleConnection2, ...</summary>
+  class NameCreation : INameCreationService
+  {
+    public string CreateName(IContainer container, Type type)
+    {
+      int n = 1;
+      string name = char.ToLower(type.Name[0]) + type.Name.Substring(1);
+      while (container.Components[name + n] != null)
+        n++;
+      return name + n;
+    }
+
+    public bool IsValidName(string name) { return !string.IsNullOrEmpty(name); }
+    public void ValidateName(string name) { }
+  }
+
+  /// <summary>Finds types in the project's last build, then in the loaded assemblies, as the IDE does.</summary>
+  class TypeResolution : ITypeResolutionService
+  {
+    readonly IdeStandIn.DiskProject project;
+
+    public TypeResolution(IdeStandIn.DiskProject project)
+    {
+      this.project = project;
+    }
+
+    public Type GetType(string name, bool throwOnError, bool ignoreCase)
+    {
+      Type type = project.GetType(name) ?? Type.GetType(name);
+      foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        type = type ?? assembly.GetType(name);
+      if (type == null && throwOnError)
+        throw new TypeLoadException(name);
+      return type;
+    }
+
+    public Type GetType(string name, bool throwOnError) { return GetType(name, throwOnError, false); }
+    public Type GetType(string name) { return GetType(name, false, false); }
+    public System.Reflection.Assembly GetAssembly(System.Reflection.AssemblyName name) { return GetAssembly(name, false); }
+    public System.Reflection.Assembly GetAssembly(System.Reflection.AssemblyName name, bool throwOnError) { return System.Reflection.Assembly.Load(name); }
+    public string GetPathOfAssembly(System.Reflection.AssemblyName name) { return GetAssembly(name).Location; }
+    public void ReferenceAssembly(System.Reflection.AssemblyName name) { }
   }
 
   /// <summary>Gives the grid's editors the designer's services, as the IDE's property window does.</summary>

@@ -62,16 +62,21 @@ namespace Devart.Data.Oracle
           command.Parameters.Add(new OracleParameter(name, OracleDbType.VarChar));
         return;
       }
-      string[] parts = command.CommandText.Split('.');
+      // name:n names the n-th overload of a packaged procedure.
+      string text = command.CommandText;
+      int colon = text.LastIndexOf(':');
+      string overload = colon > 0 ? text.Substring(colon + 1) : null;
+      string[] parts = (colon > 0 ? text.Substring(0, colon) : text).Split('.');
       string name1 = parts.Length > 1 ? parts[parts.Length - 2] : null;
       const string sql = "SELECT argument_name, position, data_type, in_out, data_length FROM all_arguments " +
-        "WHERE object_name = upper(:name) AND data_level = 0 AND (" +
+        "WHERE object_name = upper(:name) AND data_level = 0 AND (:overload IS NULL OR overload = :overload) AND (" +
         "(:parts = 1 AND owner = USER AND package_name IS NULL) OR " +
         "(:parts = 2 AND ((owner = USER AND package_name = upper(:p1)) OR (owner = upper(:p1) AND package_name IS NULL))) OR " +
         "(:parts = 3 AND owner = upper(:p0) AND package_name = upper(:p1))) ORDER BY sequence";
       OracleCommand select = new OracleCommand(sql, command.Connection);
       select.Parameters.Add("name", parts[parts.Length - 1]);
       select.Parameters.Add("parts", parts.Length);
+      select.Parameters.Add("overload", (object)overload ?? DBNull.Value);
       select.Parameters.Add("p0", parts[0]);
       select.Parameters.Add("p1", (object)name1 ?? DBNull.Value);
       using (DbDataReader reader = select.ExecuteReader())

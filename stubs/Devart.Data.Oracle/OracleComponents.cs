@@ -8,12 +8,30 @@ using System.Drawing.Design;
 
 namespace Devart.Data.Oracle
 {
+  [ToolboxItem("Devart.Data.Oracle.Design.OraclePackageToolboxItem, Devart.Data.Oracle.Design")]
   public class OraclePackage : Component
   {
     public OracleConnection Connection { get; set; }
 
     [Editor("Devart.Data.Oracle.Design.OraclePackageNameEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public string PackageName { get; set; }
+
+    [Browsable(false)]
+    public OracleParameterCollection Parameters { get; } = new OracleParameterCollection();
+
+    /// <summary>Calls a procedure of the package with the given parameters (PL/SQL, which the stand-in does not run).</summary>
+    public void ExecuteProcedure(string name, OracleParameterCollection parameters)
+    {
+      OracleCommand command = new OracleCommand(PackageName + "." + name, Connection) { CommandType = System.Data.CommandType.StoredProcedure };
+      foreach (OracleParameter parameter in parameters)
+        command.Parameters.Add(parameter);
+      command.ExecuteNonQuery();
+    }
+
+    public void ExecuteProcedure(string name)
+    {
+      ExecuteProcedure(name, new OracleParameterCollection());
+    }
   }
 
   public class OracleLoader : Component

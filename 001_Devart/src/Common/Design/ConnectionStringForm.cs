@@ -39,6 +39,14 @@ namespace Devart.Common.Design
 
     public DesignConnection DesignConnection { get; set; }
 
+    /// <summary>The object types chosen in the connection helper wizard, keyed by their qualified names.</summary>
+    public System.Collections.SortedList SelectedTooles { get; private set; }
+
+    public void SetSelectedTooles(System.Collections.SortedList selected)
+    {
+      SelectedTooles = selected;
+    }
+
     /// <summary>The connection string builder that the grid edits.</summary>
     internal DbConnectionStringBuilder Builder { get { return builder; } }
 

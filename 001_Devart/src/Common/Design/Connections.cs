@@ -48,6 +48,63 @@ namespace Devart.Common.Design
   public interface IIdeProject
   {
     void AddReference(string assemblyName);
+
+    string DefaultNamespace { get; }
+
+    EnvDTE.Project Project { get; }
+  }
+
+  /// <summary>A project item in the IDE, such as the document being designed.</summary>
+  public interface IIdeProjectItem
+  {
+    IIdeProject Project { get; }
+  }
+
+  /// <summary>An IDE project reached through the IDE's automation model.</summary>
+  public class VsIdeProject : IIdeProject
+  {
+    public VsIdeProject(EnvDTE.Project project)
+    {
+      Project = project;
+    }
+
+    public EnvDTE.Project Project { get; private set; }
+
+    public string DefaultNamespace
+    {
+      get { return (string)Project.Properties.Item("DefaultNamespace").Value; }
+    }
+
+    public void AddReference(string assemblyName)
+    {
+      ((VSLangProj.VSProject)Project.Object).References.Add(assemblyName);
+    }
+  }
+
+  /// <summary>Finds the IDE's objects behind a designer.</summary>
+  public static class IdeFactory
+  {
+    /// <summary>The project item of the document that the designer shows; null outside a project.</summary>
+    public static IIdeProjectItem CreateProjectItem(IDesignerHost host)
+    {
+      EnvDTE.ProjectItem item = (EnvDTE.ProjectItem)host.GetService(typeof(EnvDTE.ProjectItem));
+      return item == null ? null : new VsIdeProjectItem(item);
+    }
+
+    private class VsIdeProjectItem : IIdeProjectItem
+    {
+      private readonly EnvDTE.ProjectItem item;
+
+      public VsIdeProjectItem(EnvDTE.ProjectItem item)
+      {
+        this.item = item;
+      }
+
+      public IIdeProject Project
+      {
+        get { return new VsIdeProject(item.ContainingProject); }
+      }
+    }
   }
 
   /// <summary>

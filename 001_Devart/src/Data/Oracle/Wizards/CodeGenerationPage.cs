@@ -55,7 +55,7 @@ namespace Devart.Data.Oracle.Wizards
       {
         // The settings object belongs to the wizard, so values written here are still there when
         // the page is shown again.
-        fParams = ((OracleWizard)Wizard).CodeGenSettings;
+        fParams = ((OracleWizard)Wizard).Generator;
 
         edTypeName.Text = fParams.ClassName;
         // Only an empty string is replaced by the project's default namespace. A name the user
@@ -69,11 +69,11 @@ namespace Devart.Data.Oracle.Wizards
 
         // Any other case value falls back to Unchanged, so exactly one radio button ends up
         // checked.
-        if (fParams.CaseMode == CaseStyle.Capitalized)
+        if (fParams.CaseMode == CaseStyle.PascalCase)
           rbCapitalized.Checked = true;
-        else if (fParams.CaseMode == CaseStyle.Lower)
+        else if (fParams.CaseMode == CaseStyle.CamelCase)
           rbLower.Checked = true;
-        else if (fParams.CaseMode == CaseStyle.Upper)
+        else if (fParams.CaseMode == CaseStyle.UpperCase)
           rbUpper.Checked = true;
         else
           rbUnchanged.Checked = true;
@@ -106,13 +106,13 @@ namespace Devart.Data.Oracle.Wizards
             fParams.NullableTypes = chkUseNullable.Checked;
 
             if (rbCapitalized.Checked)
-              fParams.CaseMode = CaseStyle.Capitalized;
+              fParams.CaseMode = CaseStyle.PascalCase;
             else if (rbLower.Checked)
-              fParams.CaseMode = CaseStyle.Lower;
+              fParams.CaseMode = CaseStyle.CamelCase;
             else if (rbUpper.Checked)
-              fParams.CaseMode = CaseStyle.Upper;
+              fParams.CaseMode = CaseStyle.UpperCase;
             else
-              fParams.CaseMode = CaseStyle.Unchanged;
+              fParams.CaseMode = CaseStyle.AsIs;
           }
           catch (Exception e)
           {

@@ -172,7 +172,7 @@ namespace Devart.Data.Oracle.Wizards
 		/// </summary>
 		private void cbAddToDesigner_CheckedChanged(object sender, System.EventArgs e)
 		{
-			((PackageWizard)Wizard).AddToDesigner(addToDesignerCheckBox.Checked);
+			((OracleWizard)Wizard).AddToDesigner(addToDesignerCheckBox.Checked);
 		}
 	}
 }

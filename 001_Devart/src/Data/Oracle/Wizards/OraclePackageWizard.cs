@@ -307,9 +307,9 @@ namespace Devart.Data.Oracle.Wizards
       return compileUnit;
     }
 
-    private CodeNamespace GenerateNamespace()
+    private System.CodeDom.CodeNamespace GenerateNamespace()
     {
-      CodeNamespace nspace = new CodeNamespace();
+      System.CodeDom.CodeNamespace nspace = new System.CodeDom.CodeNamespace();
       nspace.Name = _namespace;
 
       //Add imports

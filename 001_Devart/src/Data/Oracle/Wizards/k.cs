@@ -6,6 +6,7 @@ using System.Data.Common;
 using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
+using Devart.Common.Design;
 using Devart.Common.Design.WizardBase;
 using Devart.Data.Oracle;
 using System.Runtime.InteropServices;
