@@ -26,13 +26,14 @@ public class DesignHostForm : Form
     typeof(OracleScript), typeof(OraclePackage), typeof(OracleLoader), typeof(OracleQueueTable), typeof(OracleQueue), typeof(OracleAlerter), typeof(OracleMonitor) };
 
   public readonly DesignSurface Surface;
-  public readonly IdeStandIn.DiskProject Project = new IdeStandIn.DiskProject(Path.Combine(Path.GetTempPath(), "DesignHostProject"), "DesignHostProject", "DesignHostProject");
+  public readonly IdeStandIn.DiskProject Project;
   public readonly PropertyGrid Grid = new PropertyGrid();
   readonly ListBox toolbox = new ListBox();
   readonly ListBox components = new ListBox();
 
-  public DesignHostForm()
+  public DesignHostForm(string projectFolder = null)
   {
+    Project = new IdeStandIn.DiskProject(projectFolder ?? Path.Combine(Path.GetTempPath(), "DesignHostProject"), "DesignHostProject", "DesignHostProject");
     Text = "DesignHost";
     ClientSize = new Size(900, 600);
     ServiceContainer services = new ServiceContainer();
