@@ -12,7 +12,7 @@ using Mono.Data.Sqlite;
 namespace Devart.Data.Oracle
 {
   [DesignerSerializer("Devart.Data.Oracle.Design.OracleCommandSerializer, Devart.Data.Oracle.Design", "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design")]
-  public class OracleCommand : DbCommand
+  public class OracleCommand : Devart.Common.DbCommandBase
   {
     readonly OracleParameterCollection parameters = new OracleParameterCollection();
     string commandText = "";

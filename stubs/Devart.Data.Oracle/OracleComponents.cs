@@ -113,3 +113,9 @@ namespace Devart.Data.Oracle
     public OracleDataTable(string tableName) : base(tableName) { }
   }
 }
+
+namespace Devart.Data.Oracle
+{
+  /// <summary>A DataSet whose tables are filled through the provider, as typed DataSets use it.</summary>
+  public class OracleDataSet : System.Data.DataSet { }
+}

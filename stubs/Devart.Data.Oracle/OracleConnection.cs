@@ -186,9 +186,11 @@ namespace Devart.Data.Oracle
       throw new NotSupportedException("Transactions are not supported by the stand-in.");
     }
 
+    const string ReservedWords = "ACCESS,ADD,ALL,ALTER,AND,ANY,AS,ASC,AUDIT,BETWEEN,BY,CHAR,CHECK,CLUSTER,COLUMN,COMMENT,COMPRESS,CONNECT,CREATE,CURRENT,DATE,DECIMAL,DEFAULT,DELETE,DESC,DISTINCT,DROP,ELSE,EXCLUSIVE,EXISTS,FILE,FLOAT,FOR,FROM,GRANT,GROUP,HAVING,IDENTIFIED,IMMEDIATE,IN,INCREMENT,INDEX,INITIAL,INSERT,INTEGER,INTERSECT,INTO,IS,LEVEL,LIKE,LOCK,LONG,MAXEXTENTS,MINUS,MODE,MODIFY,NOAUDIT,NOCOMPRESS,NOT,NOWAIT,NULL,NUMBER,OF,OFFLINE,ON,ONLINE,OPTION,OR,ORDER,PCTFREE,PRIOR,PUBLIC,RAW,RENAME,RESOURCE,REVOKE,ROW,ROWID,ROWNUM,ROWS,SELECT,SESSION,SET,SHARE,SIZE,SMALLINT,START,SUCCESSFUL,SYNONYM,SYSDATE,TABLE,THEN,TO,TRIGGER,UID,UNION,UNIQUE,UPDATE,USER,VALIDATE,VALUES,VARCHAR,VARCHAR2,VIEW,WHENEVER,WHERE,WITH";
+
     /// <summary>
     /// Users: the accounts (NAME, ID, CREATED), restricted by name; Tables (OWNER, TABLE_NAME) and
-    /// Views (OWNER, VIEW_NAME) from the dictionary, restricted by owner and name.
+    /// Views (OWNER, VIEW_NAME) from the dictionary, restricted by owner and name; ReservedWords.
     /// </summary>
     public override DataTable GetSchema(string collectionName, string[] restrictionValues)
     {
@@ -201,6 +203,12 @@ namespace Devart.Data.Oracle
         case "TABLES":
           sql = "SELECT owner AS OWNER, table_name AS TABLE_NAME FROM all_all_tables WHERE (:owner IS NULL OR owner = :owner) AND (:name IS NULL OR table_name = :name) ORDER BY owner, table_name";
           break;
+        case "RESERVEDWORDS":
+          DataTable words = new DataTable(collectionName);
+          words.Columns.Add("ReservedWord");
+          foreach (string word in ReservedWords.Split(','))
+            words.Rows.Add(word);
+          return words;
         case "VIEWS":
           sql = "SELECT owner AS OWNER, object_name AS VIEW_NAME FROM all_objects WHERE object_type = 'VIEW' AND (:owner IS NULL OR owner = :owner) AND (:name IS NULL OR object_name = :name) ORDER BY owner, object_name";
           break;

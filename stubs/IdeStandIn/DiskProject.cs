@@ -94,6 +94,8 @@ namespace IdeStandIn
     public int LastBuildInfo { get; private set; }
     public Assembly BuiltAssembly { get; private set; }
     public List<string> ActivatedWindows { get; } = new List<string>();
+    /// <summary>The addresses that the IDE's browser was asked to open.</summary>
+    public List<string> Navigated { get; } = new List<string>();
 
     /// <summary>The item of a file of the project, such as the document being designed.</summary>
     public EnvDTE.ProjectItem Item(string fileName)
@@ -169,6 +171,13 @@ namespace IdeStandIn
     }
 
     public EnvDTE.Solution Solution { get { return Automation.Create<EnvDTE.Solution>(new SolutionTarget(project)); } }
+    public EnvDTE.ItemOperations ItemOperations { get { return Automation.Create<EnvDTE.ItemOperations>(this); } }
+
+    public EnvDTE.Window Navigate(string url, EnvDTE.vsNavigateOptions options)
+    {
+      project.Navigated.Add(url);
+      return Automation.Create<EnvDTE.Window>(new WindowTarget(project, url, null));
+    }
     public EnvDTE.Windows Windows { get { return Automation.Create<EnvDTE.Windows>(new WindowsTarget(project)); } }
 
     public EnvDTE.Document ActiveDocument

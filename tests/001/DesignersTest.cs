@@ -97,7 +97,7 @@ public class DesignersTest
     Assert.Contains("class EmpDataTable : Devart.Data.Oracle.OracleDataTable", code);
     Assert.Contains("new Devart.Data.Oracle.OracleDataAdapter()", code);
 
-    CompilerParameters options = new CompilerParameters(new[] { "System.dll", "System.Data.dll", "System.Xml.dll", typeof(OracleConnection).Assembly.Location });
+    CompilerParameters options = new CompilerParameters(new[] { "System.dll", "System.Data.dll", "System.Xml.dll", typeof(OracleConnection).Assembly.Location, typeof(Utils).Assembly.Location });
     options.GenerateInMemory = true;
     CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(options, code);
     Assert.Empty(results.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ErrorText));

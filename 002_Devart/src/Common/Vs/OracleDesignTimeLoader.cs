@@ -33,7 +33,7 @@ namespace Devart.Common.Vs
       // match an installed assembly.
       Assembly designAssembly = Assembly.Load("Devart.Data.Oracle.Design ,Version=" + sVersion + ", Culture=neutral, PublicKeyToken=09af7300eec23701");
       if (designAssembly != null)
-        return designAssembly.GetType("Devart.Data.Oracle.Wizards.OracleWizardLauncherService");
+        return designAssembly.GetType("Devart.Data.Oracle.Wizards.OraclePackWizardLauncherService");
       else
         throw new TypeLoadException();
     }

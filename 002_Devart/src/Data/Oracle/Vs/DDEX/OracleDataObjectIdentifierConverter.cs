@@ -128,7 +128,6 @@ namespace Devart.Data.Oracle.Vs.DDEX
 			object[] result;
 			if (typeName == "PackageObject" || typeName == "StoredProcedure" || typeName == "StoredFunction")
 			{
-				// Some paths below write result[2] into this two-element array.
 				result = new object[2];
 				string[] names = IdentifierSplitter.SplitIdentifier(identifier);
 				if (names.Length < 2)
@@ -142,9 +141,9 @@ namespace Devart.Data.Oracle.Vs.DDEX
 					result[0] = schema;
 					result[1] = DBNull.Value;
 					if (names.Length > 0)
-						result[2] = names[0];
+						result[1] = names[0];
 					else
-						result[2] = DBNull.Value;
+						result[1] = DBNull.Value;
 				}
 				else
 				{
