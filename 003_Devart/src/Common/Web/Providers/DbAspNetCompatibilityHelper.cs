@@ -69,6 +69,20 @@ namespace Devart.Common.Web.Providers
         }
 
         /// <summary>
+        /// Gives the provider's configuration its default description when it has none.
+        /// </summary>
+        public static void SetDefaultDescription(NameValueCollection config, string description)
+        {
+            if (config == null)
+                throw new ArgumentNullException("config");
+            if (string.IsNullOrEmpty(config["description"]))
+            {
+                config.Remove("description");
+                config.Add("description", description);
+            }
+        }
+
+        /// <summary>
         /// The connection string that the provider's connectionStringName attribute names.
         /// </summary>
         public static string GetConnectionString(NameValueCollection config)

@@ -48,13 +48,7 @@ namespace Devart.Common.Web.Providers
 
         public override void Initialize(string name, NameValueCollection config)
         {
-            if (config == null)
-                throw new ArgumentNullException("config");
-            if (string.IsNullOrEmpty(config["description"]))
-            {
-                config.Remove("description");
-                config.Add("description", defaultDescription);
-            }
+            DbAspNetCompatibilityHelper.SetDefaultDescription(config, defaultDescription);
             base.Initialize(string.IsNullOrEmpty(name) ? defaultName : name, config);
             connectionString = DbAspNetCompatibilityHelper.GetConnectionString(config);
             ApplicationName = DbAspNetCompatibilityHelper.GetApplicationName(config);
