@@ -18,9 +18,7 @@ namespace Devart.Common.Design.WizardBase
     private int current = -1;
 
     public Button ButtonNext { get { return form.btNext; } }
-    public Button ButtonBack { get { return form.btBack; } }
     public Button ButtonCancel { get { return form.btCancel; } }
-    public WizardForm Form { get { return form; } }
     public WizardPage CurrentPage { get { return current < 0 ? null : (WizardPage)pages[current]; } }
 
     protected virtual WizardForm CreateForm()

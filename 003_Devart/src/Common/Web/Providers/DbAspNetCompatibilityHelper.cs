@@ -16,14 +16,10 @@ namespace Devart.Common.Web.Providers
     /// </summary>
     internal class DbAspNetCompatibilityHelper
     {
-        private readonly ProviderBase provider;
-        private readonly DbProviderFactory factory;
         private readonly string applicationName;
 
         public DbAspNetCompatibilityHelper(ProviderBase provider, DbProviderFactory factory, string applicationName)
         {
-            this.provider = provider;
-            this.factory = factory;
             this.applicationName = applicationName;
         }
 
@@ -61,11 +57,6 @@ namespace Devart.Common.Web.Providers
             connection.ConnectionString = connectionString;
             connection.Open();
             return connection;
-        }
-
-        public DbConnection OpenConnection(string connectionString)
-        {
-            return OpenConnection(factory.CreateConnection(), connectionString);
         }
 
         /// <summary>
