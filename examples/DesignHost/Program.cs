@@ -140,8 +140,8 @@ public class DesignHostForm : Form
     issues.Columns.Add("Action", typeof(int));
     foreach (IComponent component in Host.Container.Components)
     {
-      System.Reflection.PropertyInfo connection = component.GetType().GetProperty("Connection");
-      if (connection != null && connection.GetValue(component, null) == null)
+      PropertyDescriptor connection = TypeDescriptor.GetProperties(component)["Connection"];
+      if (connection != null && connection.GetValue(component) == null)
         issues.Rows.Add("DesignHost", 2, component.Site.Name + " has no connection.", false, 1);
       else if (!(component is Form))
         issues.Rows.Add("DesignHost", 0, component.Site.Name + " is ready.", false, 0);

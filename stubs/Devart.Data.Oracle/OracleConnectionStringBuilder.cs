@@ -1,5 +1,6 @@
 // Stand-in for the provider runtime's OracleConnectionStringBuilder: the connection string keys
-// that the project's files read.
+// that the project's files read. A property's display name is its keyword, so that a property
+// grid shows a key that is set and its property as one row.
 using System;
 using System.ComponentModel;
 using System.Data.Common;
@@ -51,6 +52,7 @@ namespace Devart.Data.Oracle
         this[key] = value;
     }
 
+    [DisplayName("User Id")]
     public string UserId { get { return Get("User Id"); } set { Set("User Id", value); } }
     public string Password { get { return Get("Password"); } set { Set("Password", value); } }
     [Editor("Devart.Data.Oracle.Design.OracleConnectionServerEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
@@ -65,6 +67,7 @@ namespace Devart.Data.Oracle
       set { Set("Direct", value ? (object)true : null); }
     }
 
+    [DisplayName("Connect Mode")]
     public OracleConnectMode ConnectMode
     {
       get { string mode = Get("Connect Mode"); return mode.Length > 0 ? (OracleConnectMode)Enum.Parse(typeof(OracleConnectMode), mode, true) : OracleConnectMode.Default; }

@@ -2,12 +2,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Design.Serialization;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 
 namespace Devart.Data.Oracle
 {
-  public class OracleParameter : DbParameter
+  [TypeConverter(typeof(OracleParameterConverter))]
+  public class OracleParameter : DbParameter, ICloneable
   {
     static readonly Dictionary<OracleDbType, DbType> ToDbType = new Dictionary<OracleDbType, DbType> {
       { OracleDbType.BFile, DbType.Binary }, { OracleDbType.Blob, DbType.Binary }, { OracleDbType.Boolean, DbType.Boolean },
@@ -44,6 +48,16 @@ namespace Devart.Data.Oracle
     {
       ParameterName = parameterName;
       OracleDbType = oracleDbType;
+    }
+
+    public OracleParameter(string parameterName, OracleDbType oracleDbType, int size, ParameterDirection direction, string objectTypeName, int arrayLength, object value)
+      : this(parameterName, oracleDbType)
+    {
+      Size = size;
+      Direction = direction;
+      ObjectTypeName = objectTypeName;
+      Value = value;
+      ArrayLength = arrayLength;
     }
 
     public OracleDbType OracleDbType
@@ -146,6 +160,41 @@ namespace Devart.Data.Oracle
     public override string ToString()
     {
       return parameterName;
+    }
+
+    /// <summary>A copy with its own array of elements.</summary>
+    public object Clone()
+    {
+      OracleParameter copy = (OracleParameter)MemberwiseClone();
+      if (value is object[])
+        copy.value = ((object[])value).Clone();
+      return copy;
+    }
+  }
+
+  /// <summary>
+  /// Describes a parameter as the constructor call that recreates it, which a form designer's code
+  /// writes. Mono's CodeDom serializers write only primitive and string values: any other value (an
+  /// array's elements, a decimal, a date, DBNull) is left out.
+  /// </summary>
+  public class OracleParameterConverter : TypeConverter
+  {
+    public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+    {
+      return destinationType == typeof(InstanceDescriptor) || base.CanConvertTo(context, destinationType);
+    }
+
+    public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+    {
+      OracleParameter parameter = value as OracleParameter;
+      if (destinationType != typeof(InstanceDescriptor) || parameter == null)
+        return base.ConvertTo(context, culture, value, destinationType);
+      if (parameter.Size == 0 && parameter.Direction == ParameterDirection.Input && parameter.ObjectTypeName == "" && parameter.Value == null)
+        return new InstanceDescriptor(typeof(OracleParameter).GetConstructor(new[] { typeof(string), typeof(OracleDbType) }),
+          new object[] { parameter.ParameterName, parameter.OracleDbType });
+      return new InstanceDescriptor(typeof(OracleParameter).GetConstructor(new[] { typeof(string), typeof(OracleDbType), typeof(int), typeof(ParameterDirection), typeof(string), typeof(int), typeof(object) }),
+        new object[] { parameter.ParameterName, parameter.OracleDbType, parameter.Size, parameter.Direction, parameter.ObjectTypeName, parameter.ArrayLength,
+          parameter.Value is string || parameter.Value != null && parameter.Value.GetType().IsPrimitive ? parameter.Value : null });
     }
   }
 

@@ -75,7 +75,7 @@ public class CommandEditorsTest
       objectType.SelectedIndex = 2;
       // A cursor is always an output parameter.
       type.SelectedItem = OracleDbType.Cursor;
-      Assert.Equal(ParameterDirection.Output, command.Parameters[0].Direction);
+      Assert.Equal(ParameterDirection.Output, frame.SelectedParameter.Direction);
       Assert.False(Designer.Find<ComboBox>(frame, "cbDirection").Enabled);
       type.SelectedItem = OracleDbType.Object;
       objectType.Text = "SCOTT.ADDRESS_T";
@@ -89,6 +89,21 @@ public class CommandEditorsTest
     Assert.Equal(OracleDbType.Number, command.Parameters[1].OracleDbType);
     Assert.Equal(ParameterDirection.InputOutput, command.Parameters[1].Direction);
     Assert.Equal(3, command.Parameters[1].ArrayLength);
+
+    // Cancel leaves the command's text and parameters as they were.
+    designer.OnDialog = form =>
+    {
+      OracleParametersFrame frame = ((CommandEditorForm)form).parametersFrame;
+      Designer.Find<ComboBox>(frame, "cbType").SelectedItem = OracleDbType.VarChar;
+      Designer.Find<Button>(frame, "btRemove").PerformClick();
+      Designer.Find<Button>(frame, "btAdd").PerformClick();
+      ((CommandEditorForm)form).textFrame.CommandText = "SELECT 1 FROM dual";
+      ((Button)form.CancelButton).PerformClick();
+    };
+    designer.Edit(command, "Parameters");
+    Assert.Equal("", command.CommandText);
+    Assert.Equal(new[] { "p1", "p2" }, command.Parameters.Cast<OracleParameter>().Select(p => p.ParameterName));
+    Assert.Equal(OracleDbType.Object, command.Parameters[0].OracleDbType);
   }
 
   [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Drawing.Design;
 using System.IO;
@@ -27,15 +28,20 @@ public class ConnectionEditorsTest
   {
     Designer designer = new Designer();
     OracleConnection connection = designer.Add<OracleConnection>("oracleConnection1");
+    connection.ConnectionString = "Server=DESIGN;User Id=scott";
     designer.OnDialog = form =>
     {
       ConnectionStringForm editor = (ConnectionStringForm)form;
-      editor.Builder["Server"] = "DESIGN";
-      editor.Builder["UserId"] = "hr";
-      editor.Builder["Password"] = "wrong";
+      // The rows of the property grid: each setting has one row, and what is edited there is what the connection gets.
+      object settings = Designer.Find<PropertyGrid>(form).SelectedObject;
+      List<PropertyDescriptor> rows = TypeDescriptor.GetProperties(settings).Cast<PropertyDescriptor>().Where(p => p.IsBrowsable).ToList();
+      Assert.Equal("scott", rows.Single(p => p.DisplayName.Replace(" ", "") == "UserId").GetValue(settings));
+      Action<string, string> set = (name, value) => rows.Single(p => p.DisplayName == name).SetValue(settings, value);
+      set("User Id", "hr");
+      set("Password", "wrong");
       Assert.False(editor.TestConnection());
       Assert.StartsWith("ORA-01017", editor.lbStatus.Text);
-      editor.Builder["Password"] = "hr";
+      set("Password", "hr");
       Assert.True(editor.TestConnection());
       form.AcceptButton.PerformClick();
     };

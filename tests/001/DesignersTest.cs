@@ -1,9 +1,7 @@
 using System;
-using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.ComponentModel.Design.Serialization;
 using System.Data;
 using System.Data.Common;
 using System.IO;
@@ -40,42 +38,23 @@ public class DesignersTest
     Assert.Null(alerter.Connection);
   }
 
-  /// <summary>The code the designer's serializers write for its components, as the IDE's designer loader asks for it.</summary>
-  static string Serialize(Designer designer)
-  {
-    DesignerSerializationManager manager = new DesignerSerializationManager(designer.Surface);
-    StringWriter code = new StringWriter();
-    using (manager.CreateSession())
-    {
-      // The designer loader provides the CodeDom serializers of plain components.
-      ((IDesignerSerializationManager)manager).AddSerializationProvider((IDesignerSerializationProvider)Activator.CreateInstance(
-        typeof(CodeDomSerializer).Assembly.GetType("System.ComponentModel.Design.Serialization.CodeDomSerializationProvider"), true));
-      ((IDesignerSerializationManager)manager).Context.Push(new RootContext(new CodeThisReferenceExpression(), designer.Host.RootComponent));
-      foreach (IComponent component in designer.Host.Container.Components)
-        if (component != designer.Host.RootComponent)
-        {
-          CodeDomSerializer serializer = (CodeDomSerializer)manager.GetSerializer(component.GetType(), typeof(CodeDomSerializer));
-          foreach (CodeStatement statement in (CodeStatementCollection)serializer.Serialize(manager, component))
-            new CSharpCodeProvider().GenerateCodeFromStatement(statement, code, new CodeGeneratorOptions());
-        }
-    }
-    return code.ToString();
-  }
-
   [Fact]
   public void CommandAndAlerterSerializeToCode()
   {
-    Designer designer = new Designer();
-    OracleConnection connection = designer.Add<OracleConnection>("oracleConnection1");
-    OracleCommand command = designer.Add<OracleCommand>("oracleCommand1");
-    command.CommandText = "SELECT * FROM dept";
+    new Designer();
+    DesignHostForm designer = new DesignHostForm(Path.Combine(Path.GetTempPath(), "serializer-test-" + Guid.NewGuid().ToString("N")));
+    OracleConnection connection = (OracleConnection)designer.Host.CreateComponent(typeof(OracleConnection), "oracleConnection1");
+    OracleCommand command = (OracleCommand)designer.Host.CreateComponent(typeof(OracleCommand), "oracleCommand1");
+    command.CommandText = "SELECT * FROM dept WHERE deptno = :p1";
     command.Connection = connection;
-    OracleAlerter alerter = designer.Add<OracleAlerter>("oracleAlerter1");
+    command.Parameters.Add("p1", OracleDbType.Number);
+    OracleAlerter alerter = (OracleAlerter)designer.Host.CreateComponent(typeof(OracleAlerter), "oracleAlerter1");
     alerter.Connection = connection;
     alerter.AlertName = "ORDERS";
-    string code = Serialize(designer);
+    string code = designer.SerializeComponents();
     Assert.Contains("this.oracleCommand1 = new Devart.Data.Oracle.OracleCommand();", code);
-    Assert.Contains("this.oracleCommand1.CommandText = \"SELECT * FROM dept\";", code);
+    Assert.Contains("this.oracleCommand1.CommandText = \"SELECT * FROM dept WHERE deptno = :p1\";", code);
+    Assert.Contains("this.oracleCommand1.Parameters.Add(new Devart.Data.Oracle.OracleParameter(\"p1\", Devart.Data.Oracle.OracleDbType.Number));", code);
     Assert.Contains("this.oracleAlerter1.Connection = this.oracleConnection1;", code);
     Assert.Single(code.Split('\n'), line => line.Contains("oracleAlerter1.Connection"));
   }

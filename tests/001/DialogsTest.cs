@@ -93,23 +93,22 @@ public class DialogsTest
   [Fact]
   public void IssuesPanelShowsRowsAndRaisesValidationChangedOnFix()
   {
-    DataTable table = new DataTable();
-    table.Columns.Add("Project", typeof(string));
-    table.Columns.Add("Type", typeof(int));
-    table.Columns.Add("Description", typeof(string));
-    table.Columns.Add("Checked", typeof(bool));
-    table.Columns.Add("Action", typeof(int));
-    table.Rows.Add("WebSite", 2, "The provider is not referenced.", false, 1);
-    table.Rows.Add("WebSite", 1, "The connection string is in clear text.", false, 0);
-    table.Rows.Add("Library", 0, "Everything is in order.", false, 1);
-    ProjectIssuesPanel panel = new ProjectIssuesPanel();
-    panel.DataSource = table;
-    List<Button> buttons = panel.rowsPanel.Controls.OfType<Button>().ToList();
-    Assert.Equal(2, buttons.Count);
-    Assert.Equal(new[] { "WebSite", "Library" }, panel.rowsPanel.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<RichTextBox>()).Select(r => r.Text).Where(t => t == "WebSite" || t == "Library"));
-    object fixedRow = null;
-    panel.ValidationChanged += (sender, e) => fixedRow = ((Button)sender).Tag;
-    buttons[1].PerformClick();
-    Assert.Same(table.Rows[2], fixedRow);
+    new Designer();
+    DesignHostForm host = new DesignHostForm(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "issues-test-" + Guid.NewGuid().ToString("N")));
+    host.Add(typeof(OracleConnection));
+    host.Add(typeof(OracleCommand));
+    List<string> rows = null, fixes = null;
+    MessageBoxes.During(() => Designer.Call(host, "ShowIssues"), window =>
+    {
+      ProjectIssuesPanel panel = Designer.Find<ProjectIssuesPanel>(window);
+      Func<Control, IEnumerable<string>> texts = null;
+      texts = parent => parent.Controls.Cast<Control>().SelectMany(c => (c is RichTextBox ? new[] { c.Text } : new string[0]).Concat(texts(c)));
+      rows = texts(panel.rowsPanel).Where(t => t != "DesignHost").ToList();
+      List<Button> buttons = panel.rowsPanel.Controls.OfType<Button>().ToList();
+      Assert.Single(buttons);
+      fixes = MessageBoxes.During(() => buttons[0].PerformClick());
+    });
+    Assert.Equal(new[] { "oracleConnection1 is ready.", "oracleCommand1 has no connection." }, rows);
+    Assert.Equal(new[] { "oracleCommand1 has no connection." }, fixes);
   }
 }

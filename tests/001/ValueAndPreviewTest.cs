@@ -31,6 +31,8 @@ public class ValueAndPreviewTest
     Form editor = (Form)Designer.Call(frame, "CreateParamValueEditor");
     Assert.IsType<OracleParamValueEditor>(editor);
     editor.Show();
+    Assert.True(editor.ClientRectangle.Contains(((Button)editor.AcceptButton).Bounds));
+    Assert.True(editor.ClientRectangle.Contains(((Button)editor.CancelButton).Bounds));
     DataTable table = (DataTable)Designer.Field(editor, "Table");
     Assert.Equal(3, table.Rows.Count);
     table.Rows[1]["String Value"] = "2";

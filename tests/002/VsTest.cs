@@ -155,7 +155,7 @@ public class VsTest
     IdeStandIn.DiskProject project = new IdeStandIn.DiskProject(Path.Combine(Path.GetTempPath(), "vs-test-" + Guid.NewGuid().ToString("N")), "P", "P");
     OracleAddin addin = new OracleAddin((EnvDTE.DTE)project.Dte);
     List<string> texts = MessageBoxes.During(addin.DoAbout);
-    Assert.StartsWith("dotConnect for Oracle\r\nProvider version ", texts.Single());
+    Assert.EndsWith("\r\nProvider version " + typeof(OracleConnection).Assembly.GetName().Version, texts.Single());
     addin.DoSendFeedback();
     Assert.Equal(new[] { OracleAddin.FeedbackAddress }, project.Navigated);
   }

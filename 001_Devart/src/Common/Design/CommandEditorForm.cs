@@ -9,8 +9,8 @@ using Devart.Data.Oracle.Design;
 namespace Devart.Common.Design
 {
   /// <summary>
-  /// Edits a command in place: the text tab holds its connection, type and text, the parameters
-  /// tab its parameters. Preview runs the edited text and shows its result sets.
+  /// Edits a copy of a command, which OK copies back: the text tab holds its connection, type and
+  /// text, the parameters tab its parameters. Preview runs the copy and shows its result sets.
   /// </summary>
   public class CommandEditorForm : ComponentEditorForm
   {
@@ -20,6 +20,7 @@ namespace Devart.Common.Design
     private readonly Button btPreview = new Button();
     internal readonly OracleCommandTextFrame textFrame = new OracleCommandTextFrame();
     internal readonly OracleParametersFrame parametersFrame = new OracleParametersFrame();
+    private DbCommand edited;
 
     public CommandEditorForm()
     {
@@ -57,43 +58,46 @@ namespace Devart.Common.Design
     protected override void Init()
     {
       DbCommand command = (DbCommand)Component;
-      textFrame.SetCommand(command, command.Site);
-      parametersFrame.SetCommand(command);
+      edited = (DbCommand)Activator.CreateInstance(command.GetType());
+      Copy(command, edited);
+      textFrame.SetCommand(edited, command.Site);
+      parametersFrame.SetCommand(edited);
+    }
+
+    private static void Copy(DbCommand from, DbCommand to)
+    {
+      to.Connection = from.Connection;
+      to.CommandType = from.CommandType;
+      to.CommandText = from.CommandText;
+      to.Parameters.Clear();
+      foreach (ICloneable parameter in from.Parameters)
+        to.Parameters.Add(parameter.Clone());
     }
 
     protected override bool AcceptChanges()
     {
       textFrame.ApplyCommand();
+      Copy(edited, (DbCommand)Component);
       Modified = true;
       return base.AcceptChanges();
     }
 
-    /// <summary>Runs the edited text with the command's parameters and shows the rows; the command keeps its own text.</summary>
+    /// <summary>Runs the edited text with the edited parameters and shows the rows.</summary>
     public void Preview()
     {
-      DbCommand command = (DbCommand)Component;
-      string text = command.CommandText;
-      CommandType type = command.CommandType;
-      DbConnection connection = command.Connection;
       textFrame.ApplyCommand();
       try
       {
-        if (command.Connection == null)
+        if (edited.Connection == null)
           throw new InvalidOperationException("The command has no connection.");
-        DbDataAdapter adapter = DbProviderFactories.GetFactory(command.Connection).CreateDataAdapter();
-        adapter.SelectCommand = command;
+        DbDataAdapter adapter = DbProviderFactories.GetFactory(edited.Connection).CreateDataAdapter();
+        adapter.SelectCommand = edited;
         using (DataPreviewForm preview = new DataPreviewForm(adapter, Text, Component))
           preview.ShowPreview();
       }
       catch (Exception ex)
       {
         MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
-      }
-      finally
-      {
-        command.CommandText = text;
-        command.CommandType = type;
-        command.Connection = connection;
       }
     }
   }

@@ -47,9 +47,6 @@ namespace Devart.Common.Design
       SelectedTooles = selected;
     }
 
-    /// <summary>The connection string builder that the grid edits.</summary>
-    internal DbConnectionStringBuilder Builder { get { return builder; } }
-
     protected override void Init()
     {
       DbConnection connection = (DbConnection)Component;

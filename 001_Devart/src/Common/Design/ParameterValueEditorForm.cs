@@ -44,6 +44,9 @@ namespace Devart.Common.Design
 
     protected override void Init()
     {
+      // A derived editor may size the form after the buttons were placed: they keep to its corner.
+      btCancel.Location = new Point(ClientSize.Width - btCancel.Width - 13, ClientSize.Height - btCancel.Height - 9);
+      btOK.Location = new Point(btCancel.Left - btOK.Width - 5, btCancel.Top);
       editor = CreateEditorControl();
       editor.Name = "editor";
       editor.SetBounds(8, 8, ClientSize.Width - 16, btOK.Top - 16);

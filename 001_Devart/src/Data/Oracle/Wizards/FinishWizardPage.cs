@@ -167,7 +167,7 @@ namespace Devart.Data.Oracle.Wizards
 		}
 
 		/// <summary>
-		/// The Wizard is cast to PackageWizard, so this page assumes it is hosted only by that
+		/// The Wizard is cast to OracleWizard, so this page assumes it is hosted only by that
 		/// wizard.
 		/// </summary>
 		private void cbAddToDesigner_CheckedChanged(object sender, System.EventArgs e)
