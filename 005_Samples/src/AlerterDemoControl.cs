@@ -27,6 +27,8 @@ namespace Samples
     #region Constructors
 
     public AlerterDemoControl(OracleConnection connection) {
+      // Sized first: the anchored list keeps its distances to the edges of this size.
+      Size = new System.Drawing.Size(354, 240);
       sender = new OracleAlerter { Connection = connection, AlertName = alertName };
       receiver = new OracleAlerter { Connection = new OracleConnection(connection.ConnectionString), AlertName = alertName, Interval = 200 };
       receiver.Alert += (s, e) => lbReceived.Items.Add(DateTime.Now.ToLongTimeString() + "  " + e.Message);

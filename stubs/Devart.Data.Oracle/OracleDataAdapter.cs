@@ -18,9 +18,6 @@ namespace Devart.Data.Oracle
     public OracleDataAdapter(string selectCommandText, OracleConnection selectConnection)
       : this(new OracleCommand(selectCommandText, selectConnection)) { }
 
-    public OracleDataAdapter(string selectCommandText, string selectConnectionString)
-      : this(selectCommandText, new OracleConnection(selectConnectionString)) { }
-
     [Editor("Devart.Data.Oracle.Design.OracleCommandEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]
     public new OracleCommand SelectCommand { get { return (OracleCommand)base.SelectCommand; } set { base.SelectCommand = value; } }
     [Editor("Devart.Data.Oracle.Design.OracleCommandEditor, Devart.Data.Oracle.Design", typeof(UITypeEditor))]

@@ -112,7 +112,7 @@ namespace Devart.Data.Oracle
         code = 1008;
       else if (message.Contains("syntax error"))
         code = 900;
-      return new OracleException(code, string.Format("ORA-{0:00000}: {1}", code, message.Replace(Environment.NewLine, " ")), ex);
+      return new OracleException(code, string.Format("ORA-{0:00000}: {1}", code, message.Replace("\r\n", " ").Replace("\n", " ")), ex);
     }
 
     /// <summary>DECODE(expr, search1, result1, ..., [default]); NULL matches NULL, as in Oracle.</summary>

@@ -78,7 +78,7 @@ namespace Devart.Common
         }
         catch (DbException ex)
         {
-          ScriptErrorEventArgs args = new ScriptErrorEventArgs(ex, statement);
+          ScriptErrorEventArgs args = new ScriptErrorEventArgs(ex);
           if (Error != null)
             Error(this, args);
           if (!args.Ignore)
@@ -90,14 +90,12 @@ namespace Devart.Common
 
   public class ScriptErrorEventArgs : EventArgs
   {
-    public ScriptErrorEventArgs(Exception exception, string text)
+    public ScriptErrorEventArgs(Exception exception)
     {
       Exception = exception;
-      Text = text;
     }
 
     public Exception Exception { get; private set; }
-    public string Text { get; private set; }
     public bool Ignore { get; set; }
   }
 }

@@ -85,15 +85,11 @@ namespace IdeStandIn
     public string Language { get; private set; }
     public EnvDTE.Project Project { get; private set; }
     public EnvDTE._DTE Dte { get; private set; }
-    public IList<string> Files { get { return files; } }
     public IList<string> References { get { return references; } }
     /// <summary>The designer of the document that is open in the IDE.</summary>
     public IDesignerHost ActiveDesigner { get; set; }
-    /// <summary>The messages of the last build, as the output window shows them.</summary>
-    public List<string> Output { get; } = new List<string>();
     public int LastBuildInfo { get; private set; }
     public Assembly BuiltAssembly { get; private set; }
-    public List<string> ActivatedWindows { get; } = new List<string>();
     /// <summary>The addresses that the IDE's browser was asked to open.</summary>
     public List<string> Navigated { get; } = new List<string>();
 
@@ -119,9 +115,6 @@ namespace IdeStandIn
         options.ReferencedAssemblies.Add(loaded != null ? loaded.Location : reference + ".dll");
       }
       CompilerResults results = provider.CompileAssemblyFromFile(options, files.Where(f => f.EndsWith(Language == CSharp ? ".cs" : ".vb") && File.Exists(f)).ToArray());
-      Output.Clear();
-      foreach (CompilerError error in results.Errors)
-        Output.Add(error.ToString());
       LastBuildInfo = results.Errors.HasErrors ? 1 : 0;
       if (LastBuildInfo == 0)
         BuiltAssembly = Assembly.LoadFrom(options.OutputAssembly);
@@ -176,9 +169,9 @@ namespace IdeStandIn
     public EnvDTE.Window Navigate(string url, EnvDTE.vsNavigateOptions options)
     {
       project.Navigated.Add(url);
-      return Automation.Create<EnvDTE.Window>(new WindowTarget(project, url, null));
+      return Automation.Create<EnvDTE.Window>(new WindowTarget(null));
     }
-    public EnvDTE.Windows Windows { get { return Automation.Create<EnvDTE.Windows>(new WindowsTarget(project)); } }
+    public EnvDTE.Windows Windows { get { return Automation.Create<EnvDTE.Windows>(new WindowsTarget()); } }
 
     public EnvDTE.Document ActiveDocument
     {
@@ -206,37 +199,22 @@ namespace IdeStandIn
 
   class WindowsTarget
   {
-    readonly DiskProject project;
-
-    public WindowsTarget(DiskProject project)
-    {
-      this.project = project;
-    }
-
     public EnvDTE.Window Item(object index)
     {
-      return Automation.Create<EnvDTE.Window>(new WindowTarget(project, index.ToString(), null));
+      return Automation.Create<EnvDTE.Window>(new WindowTarget(null));
     }
   }
 
   class WindowTarget
   {
-    readonly DiskProject project;
-    readonly string kind;
-
-    public WindowTarget(DiskProject project, string kind, object content)
+    public WindowTarget(object content)
     {
-      this.project = project;
-      this.kind = kind;
       Object = content;
     }
 
     public object Object { get; private set; }
 
-    public void Activate()
-    {
-      project.ActivatedWindows.Add(kind);
-    }
+    public void Activate() { }
   }
 
   class DocumentTarget
@@ -248,7 +226,7 @@ namespace IdeStandIn
       this.project = project;
     }
 
-    public EnvDTE.Window ActiveWindow { get { return Automation.Create<EnvDTE.Window>(new WindowTarget(project, "Designer", project.ActiveDesigner)); } }
+    public EnvDTE.Window ActiveWindow { get { return Automation.Create<EnvDTE.Window>(new WindowTarget(project.ActiveDesigner)); } }
   }
 
   class ProjectTarget
@@ -320,7 +298,7 @@ namespace IdeStandIn
 
     public EnvDTE.Window Open(string viewKind)
     {
-      return Automation.Create<EnvDTE.Window>(new WindowTarget(project, Name, null));
+      return Automation.Create<EnvDTE.Window>(new WindowTarget(null));
     }
   }
 

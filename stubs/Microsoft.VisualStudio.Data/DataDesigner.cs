@@ -159,12 +159,7 @@ namespace Microsoft.VisualStudio.Data.AdoDotNet
   /// </summary>
   public class AdoDotNetObjectIdentifierConverter : DataObjectIdentifierConverter
   {
-    public AdoDotNetObjectIdentifierConverter(DataConnection connection)
-    {
-      Connection = connection;
-    }
-
-    protected DataConnection Connection { get; private set; }
+    public AdoDotNetObjectIdentifierConverter(DataConnection connection) { }
 
     protected virtual string BuildString(string typeName, string[] identifierParts, bool forDisplay)
     {

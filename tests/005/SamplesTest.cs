@@ -19,6 +19,15 @@ public class SamplesTest
     return form;
   }
 
+  /// <summary>Every control of the demo lies inside the demo area.</summary>
+  static void InsideDemoArea(MainForm form)
+  {
+    Control demo = form.pnDemo.Controls[0];
+    Assert.Equal(form.pnDemo.ClientSize, demo.Size);
+    foreach (Control control in demo.Controls)
+      Assert.True(demo.ClientRectangle.Contains(control.Bounds), control.GetType().Name + " " + control.Bounds);
+  }
+
   [Fact]
   public void BrowserConnectsRunsScriptsAndShowsTheDemo()
   {
@@ -53,6 +62,7 @@ public class SamplesTest
     using (MainForm form = Browser(StandIn.Create("SAMPLES3")))
     {
       AlerterDemoControl control = (AlerterDemoControl)form.pnDemo.Controls[0];
+      InsideDemoArea(form);
       control.Signal("first");
       control.Signal("second");
       DateTime end = DateTime.Now.AddSeconds(10);
@@ -73,11 +83,15 @@ public class SamplesTest
     {
       form.lbDemos.SelectedIndex = 1;
       XMLTypeDemoControl control = (XMLTypeDemoControl)form.pnDemo.Controls[0];
+      InsideDemoArea(form);
       Assert.Equal("<b/>", control.Table.Rows[1]["XMLField"]);
       control.Table.Rows[1]["XMLField"] = "<c/>";
       control.Save();
       control.Fill("xml_type");
       Assert.Equal("<c/>", control.Table.Rows[1]["XMLField"]);
+      // A table that is not there shows the provider's whole message on its one line.
+      control.Fill("xmlschema_type");
+      Assert.Matches("^ORA-00942: [^\r\n]*no such table: xmlschema_type$", control.lbStatus.Text);
     }
   }
 }

@@ -16,7 +16,7 @@ namespace Samples.XMLType
     readonly OracleConnection connection;
     readonly ComboBox cbTable = new ComboBox();
     readonly Button btSave = new Button();
-    readonly Label lbStatus = new Label();
+    internal readonly Label lbStatus = new Label();
     readonly DataGridView grid = new DataGridView();
     readonly TextBox tbXml = new TextBox();
     readonly BindingSource bindingSource = new BindingSource();
@@ -30,6 +30,8 @@ namespace Samples.XMLType
 
     public XMLTypeDemoControl(OracleConnection connection) {
       this.connection = connection;
+      // Sized first: the anchored controls keep their distances to the edges of this size.
+      Size = new System.Drawing.Size(664, 348);
 
       cbTable.DropDownStyle = ComboBoxStyle.DropDownList;
       cbTable.Items.AddRange(new object[] { "xml_type", "xmlschema_type" });
