@@ -16,9 +16,11 @@ INSERT INTO all_arguments (owner, object_name, package_name, object_id, overload
   ('SCOTT', 'GET_DNAME', NULL, 11, NULL, NULL, 0, 1, 'VARCHAR2', 'OUT'),
   ('SCOTT', 'GET_DNAME', NULL, 11, NULL, 'P_DEPTNO', 1, 2, 'NUMBER', 'IN'),
   ('SCOTT', 'HIRE', 'EMP_PKG', 12, NULL, 'P_ENAME', 1, 1, 'VARCHAR2', 'IN'),
+  ('SCOTT', 'HIRE', 'EMP_PKG', 12, NULL, 'RESULT', 2, 2, 'NUMBER', 'OUT'),
   ('SCOTT', 'COUNT_EMPS', 'EMP_PKG', 12, NULL, NULL, 0, 1, 'NUMBER', 'OUT');
 INSERT INTO all_types (owner, type_name, typecode) VALUES ('SCOTT', 'ADDRESS_T', 'OBJECT'), ('SCOTT', 'PHONE_T', 'OBJECT'), ('HR', 'JOB_T', 'OBJECT'), (NULL, 'CLOB', 'CLOB');
 INSERT INTO all_type_attrs (owner, type_name, attr_name, attr_type_name, attr_no) VALUES ('SCOTT', 'ADDRESS_T', 'STREET', 'VARCHAR2', 1), ('SCOTT', 'ADDRESS_T', 'CITY', 'VARCHAR2', 2);
-INSERT INTO all_coll_types (owner, type_name, coll_type, elem_type_owner, elem_type_name) VALUES ('SCOTT', 'ADDRESS_LIST', 'TABLE', 'SCOTT', 'ADDRESS_T'), ('SCOTT', 'PHONE_LIST', 'VARYING ARRAY', 'SCOTT', 'PHONE_T');
+INSERT INTO all_coll_types (owner, type_name, coll_type, elem_type_owner, elem_type_name) VALUES ('SCOTT', 'ADDRESS_LIST', 'TABLE', 'SCOTT', 'ADDRESS_T'), ('SCOTT', 'PHONE_LIST', 'VARYING ARRAY', 'SCOTT', 'PHONE_T'),
+  ('SCOTT', 'TEXT_LIST', 'TABLE', NULL, 'CLOB'), ('HR', 'JOB_LIST', 'TABLE', 'HR', 'JOB_T');
 INSERT INTO all_queue_tables (owner, queue_table, object_type) VALUES ('SCOTT', 'ORDERS_QT', 'SCOTT.ADDRESS_T'), ('SCOTT', 'EVENTS_QT', 'RAW'), ('HR', 'JOBS_QT', 'RAW');
 INSERT INTO all_queues (owner, name, queue_table) VALUES ('SCOTT', 'ORDERS_Q', 'ORDERS_QT'), ('SCOTT', 'ORDERS_EXCEPTIONS', 'ORDERS_QT'), ('SCOTT', 'EVENTS_Q', 'EVENTS_QT');

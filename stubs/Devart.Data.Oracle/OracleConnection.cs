@@ -115,7 +115,7 @@ namespace Devart.Data.Oracle
     public override void Open()
     {
       if (inner != null)
-        return; // opening an open connection does nothing, as the design-time code expects
+        throw new InvalidOperationException("Connection is already open.");
       string file = DatabaseFile;
       if (string.IsNullOrEmpty(DatabaseName) || !File.Exists(file))
         throw new OracleException(12154, "ORA-12154: TNS:could not resolve the connect identifier specified");

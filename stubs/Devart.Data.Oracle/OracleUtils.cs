@@ -5,9 +5,9 @@ namespace Devart.Data.Oracle
 {
   public static class OracleUtils
   {
-    static readonly Regex Plain = new Regex(@"^[A-Z][A-Z0-9_$#]*$");
+    static readonly Regex Plain = new Regex(@"^[A-Z%][A-Z0-9_$#%]*$");
 
-    /// <summary>A name needs quotes unless it is an upper-case plain identifier.</summary>
+    /// <summary>A name needs quotes unless it is an upper-case plain identifier, or a LIKE pattern (%) of one.</summary>
     public static bool NeedQuote(string name)
     {
       return !string.IsNullOrEmpty(name) && !Plain.IsMatch(name);

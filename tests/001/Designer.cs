@@ -160,8 +160,10 @@ static class MessageBoxes
         }
         else if (!before.Contains(form) && form.Visible && form.Modal)
         {
+          // A timer does not tick again while its handler runs: message boxes that the inspection
+          // opens are closed by a timer of their own.
           if (inspect != null)
-            inspect(form);
+            texts.AddRange(During(() => inspect(form)));
           form.Close();
         }
     };

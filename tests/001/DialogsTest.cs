@@ -97,8 +97,8 @@ public class DialogsTest
     DesignHostForm host = new DesignHostForm(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "issues-test-" + Guid.NewGuid().ToString("N")));
     host.Add(typeof(OracleConnection));
     host.Add(typeof(OracleCommand));
-    List<string> rows = null, fixes = null;
-    MessageBoxes.During(() => Designer.Call(host, "ShowIssues"), window =>
+    List<string> rows = null;
+    List<string> fixes = MessageBoxes.During(() => Designer.Call(host, "ShowIssues"), window =>
     {
       ProjectIssuesPanel panel = Designer.Find<ProjectIssuesPanel>(window);
       Func<Control, IEnumerable<string>> texts = null;
@@ -106,7 +106,7 @@ public class DialogsTest
       rows = texts(panel.rowsPanel).Where(t => t != "DesignHost").ToList();
       List<Button> buttons = panel.rowsPanel.Controls.OfType<Button>().ToList();
       Assert.Single(buttons);
-      fixes = MessageBoxes.During(() => buttons[0].PerformClick());
+      buttons[0].PerformClick();
     });
     Assert.Equal(new[] { "oracleConnection1 is ready.", "oracleCommand1 has no connection." }, rows);
     Assert.Equal(new[] { "oracleCommand1 has no connection." }, fixes);

@@ -29,6 +29,9 @@ public class DropDownEditorsTest
     Assert.Empty(DropDown(designer, package, "PackageName"));
     package.Connection = ConnectionEditorsTest.Connection(designer);
     Assert.Equal(new[] { "HR.JOB_PKG (INVALID)", "SCOTT.EMP_PKG" }, DropDown(designer, package, "PackageName"));
+    // A connection that is open already is used as it is.
+    package.Connection.Open();
+    Assert.Equal(new[] { "HR.JOB_PKG (INVALID)", "SCOTT.EMP_PKG" }, DropDown(designer, package, "PackageName"));
   }
 
   [Fact]
@@ -57,13 +60,13 @@ public class DropDownEditorsTest
     queueTable.Connection = connection;
     Assert.Equal(new[] { "events_qt", "orders_qt" }, DropDown(designer, queueTable, "Name"));
     Assert.Equal(new[] { "hr.jobs_qt", "scott.events_qt", "scott.orders_qt" }, DropDown(designer, queueTable, "Name", true));
-    // The options find their connection through the queue table that owns them; the owner filter
-    // binds to the LOB alternative only, so other schemas' types stay; RAW comes last.
-    Assert.Equal(new[] { "job_t", "address_t", "phone_t", "RAW" }, DropDown(designer, queueTable.Options, "PayloadTypeName"));
+    // The options find their connection through the queue table that owns them: the user's types
+    // and the LOB types, which have no owner; RAW comes last.
+    Assert.Equal(new[] { "clob", "address_t", "phone_t", "RAW" }, DropDown(designer, queueTable.Options, "PayloadTypeName"));
 
     OracleQueue queue = designer.Add<OracleQueue>("oracleQueue1");
     queue.Connection = connection;
-    Assert.Equal(new[] { "address_list", "phone_list" }, DropDown(designer, queue, "PayloadArrayTypeName"));
+    Assert.Equal(new[] { "address_list", "phone_list", "text_list" }, DropDown(designer, queue, "PayloadArrayTypeName"));
     Assert.Equal(new[] { "events_q", "orders_exceptions", "orders_q" }, DropDown(designer, queue, "QueueName"));
     queue.QueueTableName = "ORDERS_QT";
     Assert.Equal(new[] { "ORDERS_EXCEPTIONS", "ORDERS_Q" }, DropDown(designer, queue, "QueueName"));

@@ -82,7 +82,7 @@ public class ValueAndPreviewTest
     Assert.Equal(new[] { "Table", "Table1" }, resultSets);
     Assert.Equal(1, rows);
     List<string> messages = MessageBoxes.During(() => new DataPreviewForm(new OracleDataAdapter("SELECT * FROM dept WHERE 1 = 0", connection), "Preview", null).ShowPreview());
-    Assert.Equal(new[] { "Command execution complete." }, messages);
+    Assert.Equal(new[] { "Command returned no result set" }, messages);
   }
 
   [Fact]
@@ -92,18 +92,26 @@ public class ValueAndPreviewTest
     OracleScript script = designer.Add<OracleScript>("oracleScript1");
     script.Connection = ConnectionEditorsTest.Connection(designer);
     script.ScriptText = "SELECT 1 FROM dual";
-    string text = "CREATE TABLE script_test (id NUMBER);\nINSERT INTO script_test VALUES (7);";
+    string text = "INSERT INTO script_test VALUES (3);\nINSERT INTO script_test VALUES (4);";
     designer.OnDialog = form =>
     {
       Control editor = (Control)Designer.Field(form, "ScriptEditor");
       Assert.Equal("SELECT 1 FROM dual", editor.Text);
-      editor.Text = text;
-      Designer.Call(form, "edSql_Leave", null, null);
-      Designer.Call(form, "toolBar_ButtonClick", Designer.Field(form, "toolBar"), new ToolBarButtonClickEventArgs((ToolBarButton)Designer.Field(form, "tbAdd")));
+      // Two runs: the first leaves the connection as it found it.
+      Assert.Empty(MessageBoxes.During(() =>
+      {
+        foreach (string run in new[] { "CREATE TABLE script_test (id NUMBER)", text })
+        {
+          editor.Text = run;
+          Designer.Call(form, "edSql_Leave", null, null);
+          Designer.Call(form, "toolBar_ButtonClick", Designer.Field(form, "toolBar"), new ToolBarButtonClickEventArgs((ToolBarButton)Designer.Field(form, "tbAdd")));
+        }
+      }));
       ((Button)Designer.Field(form, "btOK")).PerformClick();
     };
     Assert.Equal(text, designer.Edit(script, "ScriptText"));
-    Assert.Equal(7L, Convert.ToInt64(new OracleCommand("SELECT id FROM script_test", script.Connection).ExecuteScalar()));
+    script.Connection.Open();
+    Assert.Equal(7L, Convert.ToInt64(new OracleCommand("SELECT SUM(id) FROM script_test", script.Connection).ExecuteScalar()));
 
     designer.OnDialog = form =>
     {

@@ -72,7 +72,7 @@ public class WizardsTest
     Assert.Contains("namespace Company.Data", code);
     Assert.Contains("public class Employees : Devart.Data.Oracle.OraclePackage", code);
     Assert.Contains("public decimal CountEmps()", code);
-    Assert.Contains("public void Hire(string pEname)", code);
+    Assert.Contains("public void Hire(string pEname, out decimal result)", code);
     Assert.Equal(new[] { "Devart.Data", "Devart.Data.Oracle" }, host.Project.References);
     Assert.Equal(0, host.Project.LastBuildInfo);
     OraclePackage placed = (OraclePackage)added.Single();

@@ -70,6 +70,16 @@ public class VsTest
     Assert.Equal(new[] { "SCOTT|DEPT|SCOTT|DEPT_DNAME_UK|2|A", "SCOTT|EMP|SCOTT|EMP_ENAME_IX|1|A" }, Enumerate(connection, "Indexes", "SCOTT", null, null));
     Assert.Equal(new[] { "SCOTT|EMP|SCOTT|EMP_PK|4|A" }, Enumerate(connection, "PrimaryKeys", "SCOTT", "EMP", null));
     Assert.Equal(new[] { "P_ENAME", "P_DEPTNO" }, Enumerate(connection, "Arguments", "SCOTT", "EMP_PKG.HIRE:2").Select(r => r.Split('|')[4]));
+    // Without a procedure name: the arguments of every standalone procedure.
+    Assert.Equal(new[] { "P_EMPNO", "P_AMOUNT", "P_EMPNO", "P_DEPTNO" }, Enumerate(connection, "Arguments", "SCOTT", null).Select(r => r.Split('|')[4]));
+    // A dotted name is a package and its member; with no name, every package member.
+    Assert.Equal(new[] { "SCOTT|EMP_PKG|HIRE:1|1|EMP_PKG.HIRE:1", "SCOTT|EMP_PKG|HIRE:2|2|EMP_PKG.HIRE:2" }, Enumerate(connection, "PackageObjects", "SCOTT", "EMP_PKG.HIRE"));
+    Assert.Equal(3, Enumerate(connection, "PackageObjects", "SCOTT", null).Count);
+    // An overload's result columns: its derived parameters are asked for before it runs.
+    List<string> parameters = null;
+    Assert.Empty(MessageBoxes.During(() => Enumerate(connection, "ProcedureColumns", "SCOTT", "EMP_PKG.HIRE:2"),
+      form => parameters = ((OracleCommand)((Devart.Common.Design.CommandEditorForm)form).Component).Parameters.Cast<OracleParameter>().Select(p => p.ParameterName).ToList()));
+    Assert.Equal(new[] { "P_ENAME", "P_DEPTNO" }, parameters);
     Assert.Equal(new[] { "SCOTT|DEPT", "SCOTT|EMP" }, Enumerate(connection, "Tables", "SCOTT"));
   }
 
@@ -109,7 +119,8 @@ public class VsTest
     Assert.Equal(new object[] { null, "EMP" }, converter.ConvertToArray("Table", "EMP"));
     Assert.Throws<FormatException>(() => converter.ConvertToArray("Table", "A.B.C"));
     Assert.Throws<FormatException>(() => converter.ConvertToArray("Table", "SCOTT.\"EMP"));
-    Assert.Throws<NotSupportedException>(() => converter.ConvertToArray("Trigger", "SCOTT.T1"));
+    Assert.Equal(new object[] { "SCOTT", "T1" }, converter.ConvertToArray("Trigger", "SCOTT.T1"));
+    Assert.Throws<NotSupportedException>(() => converter.ConvertToArray("Trigge", "SCOTT.T1"));
     Assert.Throws<ArgumentNullException>(() => converter.ConvertToArray(null, "X"));
   }
 
@@ -165,5 +176,7 @@ public class VsTest
   {
     Assert.Equal(typeof(OracleDataSet), OracleDesignTimeLoader.DataSetType);
     Assert.Equal(typeof(OracleDataTable), OracleDesignTimeLoader.DataTableType);
+    // The design assembly of this assembly's file version (Mono does not check the key token).
+    Assert.Equal(typeof(Devart.Data.Oracle.Wizards.OraclePackWizardLauncherService), OracleDesignTimeLoader.LoadWizardLauncherServiceType());
   }
 }

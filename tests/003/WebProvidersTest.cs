@@ -216,14 +216,14 @@ public class WebProvidersTest
     Assert.Equal("Grid /grid.aspx under Home; Rows /rows.aspx under Grid for users", probe.Describe());
   }
 
-  static string Select(DataPagingMode mode, string sort, DataSourceSelectArguments arguments = null)
+  static string Select(DataPagingMode mode, string sort, DataSourceSelectArguments arguments = null, SqlDataSourceMode sourceMode = SqlDataSourceMode.DataSet)
   {
-    OracleDataSource source = new OracleDataSource(ConnectionString, "SELECT id, name FROM items ORDER BY id") { DataPagingMode = mode };
+    OracleDataSource source = new OracleDataSource(ConnectionString, "SELECT id, name FROM items ORDER BY id") { DataPagingMode = mode, DataSourceMode = sourceMode };
     string commandText = null;
     source.Selecting += (s, e) => commandText = e.Command.CommandText;
     arguments = arguments ?? new DataSourceSelectArguments(sort);
     string rows = null;
-    ((IDataSource)source).GetView("").Select(arguments, data => rows = string.Join(",", data.Cast<System.Data.DataRowView>().Select(r => r["name"])));
+    ((IDataSource)source).GetView("").Select(arguments, data => rows = string.Join(",", data.Cast<object>().Select(r => r is DataRowView ? ((DataRowView)r)["name"] : ((IDataRecord)r)["name"])));
     return commandText + " => " + rows;
   }
 
@@ -232,6 +232,10 @@ public class WebProvidersTest
   {
     DataSourceSelectArguments arguments = new DataSourceSelectArguments("name DESC") { RetrieveTotalRowCount = true };
     Assert.Equal("SELECT id, name FROM items ORDER BY name DESC => plum,pear,apple", Select(DataPagingMode.Auto, null, arguments));
+    Assert.Equal(3, arguments.TotalRowCount);
+    // A DataReader select still holds the connection open when the count runs.
+    arguments = new DataSourceSelectArguments { RetrieveTotalRowCount = true };
+    Assert.Equal("SELECT id, name FROM items ORDER BY id => pear,apple,plum", Select(DataPagingMode.Auto, null, arguments, SqlDataSourceMode.DataReader));
     Assert.Equal(3, arguments.TotalRowCount);
     Assert.StartsWith("SELECT id, name FROM items ORDER BY id =>", Select(DataPagingMode.Manual, "name"));
     Assert.StartsWith("SELECT id, name FROM items ORDER BY id =>", Select(DataPagingMode.Disabled, "name"));

@@ -103,7 +103,7 @@ namespace Devart.Common.Addin
         rowsPanel.Width = this.ClientSize.Width;
         headerListView.Width = this.ClientSize.Width;
         rowsPanel.Height = (rowsPanel.Height < this.ClientSize.Height ? this.ClientSize.Height - 1 : rowsPanel.Height);
-        headerListView.Height = (this.ClientSize.Height < this.ClientSize.Height ? this.ClientSize.Height - 1 : headerListView.Height);
+        headerListView.Height = (headerListView.Height < this.ClientSize.Height ? this.ClientSize.Height - 1 : headerListView.Height);
       }
 
       bool scrollInVisible = this.VerticalScroll.Visible ? hasScrool : false;
@@ -195,7 +195,7 @@ namespace Devart.Common.Addin
     /// </summary>
     private void CorrectBordersColors(ArrayList partNums)
     {
-      for (int i = partNums.Count - 1; i > 0; i--)
+      for (int i = partNums.Count - 1; i >= 0; i--)
       {
         for (int j = 0; j < ((ArrayList)partNums[i]).Count; j++)
         {

@@ -131,11 +131,11 @@ namespace Devart.Common.Design
 					string message = string.Empty;
 					if (isNonQuery)
 					{
-						message = "Command returned no result set";
+						message = "Command execution complete.";
 					}
 					else
 					{
-						message = "Command execution complete.";
+						message = "Command returned no result set";
 					}
 
 					MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -80,6 +80,7 @@ namespace Devart.Common.Design
 			{
 				registryKey = Registry.CurrentUser.CreateSubKey(regKeyValue);
 				registryKey.SetValue(regKeyName, 0);
+				registryKey.Close();
 				return false;
 			}
 				
@@ -112,6 +113,7 @@ namespace Devart.Common.Design
 			{
 				registryKey = Registry.CurrentUser.CreateSubKey(regKeyName);
 				registryKey.SetValue(regKeyValue, 0);
+				registryKey.Close();
 				return false;
 			}
 				

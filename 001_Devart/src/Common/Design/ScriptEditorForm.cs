@@ -151,8 +151,13 @@ namespace Devart.Common.Design
           {
             // make sure query text is updated in script component
             WorkingScript.ScriptText = ScriptEditor.Text;
-            WorkingScript.Connection.Open();
+            // The designer's connection is opened only when closed, and closed again after the run.
+            bool opened = WorkingScript.Connection.State != System.Data.ConnectionState.Open;
+            if (opened)
+              WorkingScript.Connection.Open();
             WorkingScript.Execute();
+            if (opened)
+              WorkingScript.Connection.Close();
           }
           catch (Exception ex)
           {
@@ -281,6 +286,7 @@ namespace Devart.Common.Design
       // keeps its old position.
       ScriptEditor.Height -= 1;
       Controls.Add(ScriptEditor);
+      oldView.Dispose();
     }
 
     private Control CreateScriptTextView()

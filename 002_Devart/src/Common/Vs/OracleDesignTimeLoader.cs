@@ -27,7 +27,7 @@ namespace Devart.Common.Vs
       string sVersion = "5.0.16.0";
       if (objAttributes.Length > 0) 
       {
-        Console.WriteLine(((System.Reflection.AssemblyFileVersionAttribute)objAttributes[0]).Version);
+        sVersion = ((System.Reflection.AssemblyFileVersionAttribute)objAttributes[0]).Version;
       }
       // Loaded by full strong name, so version, culture and public key token must all exactly
       // match an installed assembly.

@@ -41,7 +41,8 @@ namespace Devart.Common.Web
 			// Remembers whether the connection was closed, so that only a connection opened here
 			// is closed again.
 			bool closeConnection = recordCountCommand.Connection.State == ConnectionState.Closed;
-			recordCountCommand.Connection.Open();
+			if (closeConnection)
+				recordCountCommand.Connection.Open();
 			try
 			{
 				using (IDataReader reader = recordCountCommand.ExecuteReader())

@@ -261,8 +261,11 @@ namespace Devart.Data.Oracle.Design {
             // component is not an OraclePackage.
             OracleConnection conn = ((OraclePackage)component).Connection;
             if (conn != null) {
-                // Opens the connection before querying all_objects.
-                conn.Open();
+                // Opens the connection before querying all_objects, unless it is open already; a
+                // connection opened here is closed again afterwards.
+                bool opened = conn.State != ConnectionState.Open;
+                if (opened)
+                    conn.Open();
 
                 // Each entry is "owner.name"; packages whose status is INVALID get " (INVALID)"
                 // appended, so that suffix becomes part of the chosen value. ORDER BY 1 sorts on
@@ -273,11 +276,13 @@ namespace Devart.Data.Oracle.Design {
                     "WHERE object_type = 'PACKAGE' " +
                     "ORDER BY 1";
 
-                OracleCommand command = new OracleCommand(objectsQuery, conn);
-                OracleDataReader reader = command.ExecuteReader();
+                using (OracleCommand command = new OracleCommand(objectsQuery, conn))
+                using (OracleDataReader reader = command.ExecuteReader())
                 while (reader.Read()) {
                     list.Add(reader.GetString(0));
                 }
+                if (opened)
+                    conn.Close();
             }
             return list;
         }

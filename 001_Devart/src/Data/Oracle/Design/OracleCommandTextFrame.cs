@@ -98,14 +98,15 @@ ORDER BY USERNAME, PACKAGENAME, PROCNAME";
       // connection is open.
       if (conn != null)
       {
-        conn.Open();
+        if (conn.State != ConnectionState.Open)
+          conn.Open();
 
         values.Clear();
 
         using (OracleCommand cmd = (OracleCommand)conn.CreateCommand())
         {
           cmd.CommandText = commandText;
-          OracleDataReader dr = cmd.ExecuteReader();
+          using OracleDataReader dr = cmd.ExecuteReader();
 
           while (dr.Read())
           {
@@ -191,14 +192,14 @@ ORDER BY USERNAME, PACKAGENAME, PROCNAME";
           "WHERE Object_Type in ('VIEW') ) t1 ORDER BY 2";
       }
 
-      if(conn != null)
+      if(conn != null && conn.State != ConnectionState.Open)
         conn.Open();
 
-      OracleCommand cmd = new OracleCommand(commandText);
+      using OracleCommand cmd = new OracleCommand(commandText);
 
       ((IDbCommand)cmd).Connection = conn;
 
-      OracleDataReader dr = cmd.ExecuteReader();
+      using OracleDataReader dr = cmd.ExecuteReader();
 
       values.Clear();
 

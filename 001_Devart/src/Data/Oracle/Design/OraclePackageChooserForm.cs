@@ -53,7 +53,7 @@ namespace Devart.Data.Oracle.Design
     // then creates and returns new component instance.
     public static IComponent RunWizard(System.ComponentModel.Design.IDesignerHost dh)
     {
-      OraclePackageChooserForm form = new OraclePackageChooserForm(dh);
+      using OraclePackageChooserForm form = new OraclePackageChooserForm(dh);
 
       if (form.ShowDialog() == DialogResult.OK)
       {
@@ -85,6 +85,11 @@ namespace Devart.Data.Oracle.Design
               }
               // Try to get name of recently built item
               itemType = dh.GetType(itemName);
+              if (itemType == null)
+              {
+                MessageBox.Show("Cannot create component instance. Type " + itemName + " is not found.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return null;
+              }
             }
             else
             {

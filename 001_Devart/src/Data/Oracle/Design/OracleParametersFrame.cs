@@ -490,7 +490,8 @@ namespace Devart.Data.Oracle.Design
       {
         if (Command.Connection != null)
         {
-          Command.Connection.Open();
+          if (Command.Connection.State != ConnectionState.Open)
+            Command.Connection.Open();
           String cmdText;
           // Without a user id there is no owner to filter by, so all types are listed.
           bool seeAll = cbAllTypes.Checked || ((OracleConnection)Command.Connection).UserId == null;
@@ -665,14 +666,14 @@ namespace Devart.Data.Oracle.Design
           conn.Open();
 
         {
-          // The owner filter is appended after an OR clause with no parentheses, so AND binds only
-          // to the LOB alternative.
-          string cmdText = "SELECT owner, type_name FROM all_types WHERE owner is not null OR (type_name = 'BLOB' OR type_name = 'CLOB' OR type_name = 'BFILE')";
+          // The owner filter binds to the owned types only, so the LOB types, which have no owner,
+          // are listed in either mode.
+          string cmdText = "SELECT owner, type_name FROM all_types WHERE owner is not null";
           if (!tinyName)
           {
             cmdText = cmdText + " AND owner = :owner";
           }
-          cmdText = cmdText + " ORDER BY owner, type_name";
+          cmdText = cmdText + " OR (type_name = 'BLOB' OR type_name = 'CLOB' OR type_name = 'BFILE') ORDER BY owner, type_name";
 
           OracleCommand cmd = new OracleCommand(cmdText, conn);
           if (!tinyName)
@@ -785,8 +786,8 @@ namespace Devart.Data.Oracle.Design
   }
   
   /// <summary>
-  /// Collection types whose element is an object or LOB type. The appended owner filter binds to
-  /// the LOB alternative in the same way as in the payload type query.
+  /// Collection types whose element is an object or LOB type; the appended owner filter applies to
+  /// both.
   /// </summary>
   public class OracleQueuePayloadArrayTypeEditor : DropDownDatadaseObjectEditor
   {
@@ -807,8 +808,8 @@ namespace Devart.Data.Oracle.Design
         if (conn.State != ConnectionState.Open)
           conn.Open();
   
-        string cmdText = "SELECT owner, type_name FROM ALL_COLL_TYPES WHERE ELEM_TYPE_OWNER is not null "
-                + " OR (ELEM_TYPE_NAME = 'BLOB' OR ELEM_TYPE_NAME = 'CLOB' OR ELEM_TYPE_NAME = 'BFILE')";
+        string cmdText = "SELECT owner, type_name FROM ALL_COLL_TYPES WHERE (ELEM_TYPE_OWNER is not null "
+                + " OR (ELEM_TYPE_NAME = 'BLOB' OR ELEM_TYPE_NAME = 'CLOB' OR ELEM_TYPE_NAME = 'BFILE'))";
         if (!tinyName)
         {
           cmdText = cmdText + " AND owner = :owner";

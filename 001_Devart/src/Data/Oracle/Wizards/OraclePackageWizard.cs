@@ -209,8 +209,9 @@ namespace Devart.Data.Oracle.Wizards
       options.IndentString = "  ";
 
       // The whole compile unit, which queries the database for every procedure, is generated while
-      // the writer is open, so a failure partway through can leave a partial file on disk.
-      StreamWriter sw = new StreamWriter(_fileName);
+      // the writer is open, so a failure partway through can leave a partial file on disk; the
+      // writer is closed either way.
+      using StreamWriter sw = new StreamWriter(_fileName);
       provider.GenerateCodeFromCompileUnit(this.GenerateCodeCompileUnit(), sw, options);
       sw.Flush();
       sw.Close();
@@ -619,9 +620,8 @@ namespace Devart.Data.Oracle.Wizards
       for (int i = 0; i < method.Parameters.Count; i++)
       {
         string ParameterCorrectName = method.Parameters[i].Name;
-        // An argument whose name is RESULT in any case is not copied back, because a parameter
-        // with that name is read through the return path below.
-        if (method.Parameters[i].Direction != FieldDirection.In && method.Parameters[i].Name.ToUpper(CultureInfo.InvariantCulture) != "RESULT")
+        // Every OUT and IN OUT argument is copied back; method.Parameters holds no return value.
+        if (method.Parameters[i].Direction != FieldDirection.In)
         {
           // The value is read by the original database name, which may differ from the C# argument
           // name.

@@ -101,8 +101,8 @@ namespace Devart.Data.Oracle.Wizards
           wizard.DbUser = this.connection.UserId;
           wizard.DbHost = this.connection.Server;
 
-          OracleCommand command = new OracleCommand(sql, this.connection);
-          OracleDataReader reader = command.ExecuteReader();
+          using OracleCommand command = new OracleCommand(sql, this.connection);
+          using OracleDataReader reader = command.ExecuteReader();
 
           list.Clear();
 
@@ -280,7 +280,8 @@ namespace Devart.Data.Oracle.Wizards
       try
       {
         connection = ((OracleWizard)Wizard).SourceConnection;
-        connection.Open();
+        if (connection.State != ConnectionState.Open)
+          connection.Open();
 
         rbUser_CheckedChanged(rbUser, new EventArgs());
         rbAll_CheckedChanged(rbAll, new EventArgs());

@@ -129,7 +129,7 @@ namespace Devart.Data.Oracle.Wizards
           // "All" option has no :OWNER placeholder.
           if (owner != null)
             cmd.Parameters.Add(new OracleParameter("OWNER", owner));
-          OracleDataReader myReader = cmd.ExecuteReader();
+          using OracleDataReader myReader = cmd.ExecuteReader();
 
           objectsList.Clear();
           QualifiedObjectName newEntry = null;
@@ -173,6 +173,8 @@ namespace Devart.Data.Oracle.Wizards
       }
       catch (Exception exception)
       {
+        // A list that failed partway is not kept, so the next fill queries again.
+        objectsList.Clear();
         Wizard.ShowErrorMessage(exception.Message);
       }
       finally
@@ -339,7 +341,8 @@ namespace Devart.Data.Oracle.Wizards
 				try
 				{
 					connection = ((ConnectionHelper)Wizard).Connection;
-					connection.Open();
+					if (connection.State != ConnectionState.Open)
+						connection.Open();
 
 					DataTable users = connection.GetSchema("users");
 					cbUsers.Items.Clear();
@@ -354,6 +357,8 @@ namespace Devart.Data.Oracle.Wizards
 					// first query.
 					currentUser = (string)cmd.ExecuteScalar();
 					cbUsers.Text = currentUser;
+					// The cached list may be another owner's, picked before the page was left.
+					((ConnectionHelper)Wizard).ObjectsHash.Clear();
 
 					// Called directly because rbUser starts checked, so no CheckedChanged event
 					// fires on first activation.
@@ -501,8 +506,7 @@ namespace Devart.Data.Oracle.Wizards
 			// values.
 			cmd.Parameters[0].Value = OracleUtils.UnQuote(entry.Name);
 			cmd.Parameters[1].Value = OracleUtils.UnQuote(entry.Schema);
-			OracleDataReader myReader = cmd.ExecuteReader();
-
+			using (OracleDataReader myReader = cmd.ExecuteReader())
 			while(myReader.Read())
 			{
 				string fieldName = OracleUtils.QuoteIfNeed((string)myReader.GetValue(0));
@@ -635,6 +639,7 @@ namespace Devart.Data.Oracle.Wizards
         }
         finally
         {
+          Marshal.DestroyStructure(ptrItem, typeof(TreeViewItem));
           Marshal.FreeHGlobal(ptrItem);
         }
       }
@@ -664,6 +669,7 @@ namespace Devart.Data.Oracle.Wizards
         }
         finally
         {
+          Marshal.DestroyStructure(ptrItem, typeof(TreeViewItem));
           Marshal.FreeHGlobal(ptrItem);
         }
       }
@@ -700,6 +706,7 @@ namespace Devart.Data.Oracle.Wizards
         finally
         {
           //	Always free unmanaged memory
+          Marshal.DestroyStructure(ptrItem, typeof(TreeViewItem));
           Marshal.FreeHGlobal(ptrItem);
         }
       }

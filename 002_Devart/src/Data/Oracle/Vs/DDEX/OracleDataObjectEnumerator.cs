@@ -185,7 +185,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
 
 			// Strips a trailing ":n" from the procedure name; zero means no overload, matched with
 			// OVERLOAD IS NULL.
-			int overload = GetOverload(ref procedureName);
+			int overload = procedureName == null ? 0 : GetOverload(ref procedureName);
 
 			string argName = restrictions.Length > 2 ? restrictions[2] : null;
 
@@ -322,6 +322,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
                 procName = realProcName;
                 intName = "";
               }
+              overload = GetOverload(ref procName);
               intName = QuoteIfNeed(intName);
               procName = QuoteIfNeed(procName);
               break;
@@ -359,7 +360,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
         if (overload > 0)
           prefix += ":" + overload.ToString();
 
-        OracleCommand cmd = new OracleCommand(prefix, connection);
+        using OracleCommand cmd = new OracleCommand(prefix, connection);
         cmd.CommandType = System.Data.CommandType.StoredProcedure;
         OracleCommandBuilder.DeriveParameters(cmd);
 
@@ -569,7 +570,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
 			{
 				packageName = null;
 				sName = restrictions[1];
-				if (tableName == "PackageProcedures")
+				if (tableName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "packageobjects")
 				{
 					if (sName != null && HasMultipleIdentifies(sName))
 					{

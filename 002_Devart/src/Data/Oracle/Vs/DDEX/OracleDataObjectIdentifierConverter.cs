@@ -192,7 +192,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
 			if (s.Length == 0)
 				return false;
 
-			if (!Char.IsLetter(s, 0))
+			if (s[0] < 'A' || s[0] > 'Z')
 				return true;
 
 			for (int i = 1; i < s.Length; ++i)

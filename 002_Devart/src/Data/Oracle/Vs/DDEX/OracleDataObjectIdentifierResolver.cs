@@ -47,7 +47,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
         case "StoredProcedure":
         case "StoredFunction":
         case "Function":
-        case "Trigge":
+        case "Trigger":
         case "Package":
         case "PackageBody":
         case "Synonym":
