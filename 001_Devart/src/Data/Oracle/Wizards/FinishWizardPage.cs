@@ -26,7 +26,7 @@ namespace Devart.Data.Oracle.Wizards
 		#endregion
 		#region Constructor
 
-		public FinishWizardPage(Devart.Common.Design.WizardBase.Wizard A_0) : base(A_0)
+		public FinishWizardPage(Devart.Common.Design.WizardBase.Wizard wizard) : base(wizard)
 		{
 			Initialize();
 		}

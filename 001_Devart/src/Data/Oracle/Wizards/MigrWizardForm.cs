@@ -12,7 +12,7 @@ namespace Devart.Data.Oracle.Wizards
 	/// </summary>
 	public class MigrWizardForm : WizardForm
 	{
-		private System.ComponentModel.IContainer gl;
+		private System.ComponentModel.IContainer components;
 
 		public MigrWizardForm()
 		{
@@ -21,8 +21,8 @@ namespace Devart.Data.Oracle.Wizards
 
 		protected override void Dispose(bool Disposing)
 		{
-			if(Disposing && gl != null)
-				gl.Dispose();
+			if(Disposing && components != null)
+				components.Dispose();
 
 			base.Dispose(Disposing);
 		}

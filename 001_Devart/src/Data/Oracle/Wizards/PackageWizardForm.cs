@@ -12,7 +12,7 @@ namespace Devart.Data.Oracle.Wizards
 	/// </summary>
 	public class PackageWizardForm : WizardForm
 	{
-		private System.ComponentModel.IContainer gi;
+		private System.ComponentModel.IContainer components;
 
 		public PackageWizardForm()
 		{
@@ -21,8 +21,8 @@ namespace Devart.Data.Oracle.Wizards
 
 		protected override void Dispose(bool Disposing)
 		{
-			if(Disposing && gi != null) 
-				gi.Dispose();
+			if(Disposing && components != null) 
+				components.Dispose();
 			base.Dispose(Disposing);
 		}
 

@@ -20,8 +20,7 @@ namespace Devart.Data.Oracle.Wizards
 	{
 
 		/// <summary>
-		/// Image index 0 marks a type node and 1 an attribute node in the tree image list;
-		/// FillObjectsList and AddChildren pass these values as literals.
+		/// Image index 0 marks a type node and 1 an attribute node in the tree image list.
 		/// </summary>
 		private const int ObjectImageIndex = 0;
 		private const int AttributeImageIndex = 1;
@@ -44,7 +43,7 @@ namespace Devart.Data.Oracle.Wizards
 		/// The state image list must be attached after Initialize, because the tree view's window
 		/// handle has to exist for the message to reach it.
 		/// </summary>
-		public ObjectsWizardPage(Wizard A_0) : base(A_0)
+		public ObjectsWizardPage(Wizard wizard) : base(wizard)
 		{
 			Initialize();
 			ObjectsWizardPage.TreeViewMessages.SetImageList(tvObjects, ilState);			
@@ -98,9 +97,9 @@ namespace Devart.Data.Oracle.Wizards
         ConnectionStringForm form = ((ConnectionHelper)Wizard).ConnectionForm;
         form.SetSelectedTooles(GetSelectedTooles());
       }
-      catch(Exception Ex)
+      catch(Exception ex)
       {
-        Wizard.ShowErrorMessage(Ex.Message);
+        Wizard.ShowErrorMessage(ex.Message);
         return false;
       }
 
@@ -160,12 +159,12 @@ namespace Devart.Data.Oracle.Wizards
         foreach (DictionaryEntry s in objectsList)
         {
           QualifiedObjectName entry = (QualifiedObjectName)s.Value;
-          TreeNode node = new TreeNode(entry.ToString(),0,0);
+          TreeNode node = new TreeNode(entry.ToString(),ObjectImageIndex,ObjectImageIndex);
           node.Tag = entry;
           tvObjects.Nodes.Add(node);
           // The native child flag is set on every type node so it shows an expand button before
           // any attributes are loaded. The attributes are loaded later in BeforeExpand.
-          TreeViewMessages.SetNodeChecked(node, true);
+          TreeViewMessages.SetNodeHasChildren(node, true);
         }
 
         if (tvObjects.Nodes.Count > 0)
@@ -511,19 +510,19 @@ namespace Devart.Data.Oracle.Wizards
 			{
 				string fieldName = OracleUtils.QuoteIfNeed((string)myReader.GetValue(0));
 				entry.Children.Add(fieldName);
-				TreeNode newTN = new TreeNode(fieldName,1,1);
+				TreeNode newTN = new TreeNode(fieldName,AttributeImageIndex,AttributeImageIndex);
 				newTN.Tag = entry;
 				newTN.Checked = node.Checked;
 				node.Nodes.Add(newTN);
 
         TreeViewMessages.SetNodeCheckState(newTN, nodeState);
         // Clears the native child flag so attribute leaves show no expand button.
-        TreeViewMessages.SetNodeChecked(newTN, false);
+        TreeViewMessages.SetNodeHasChildren(newTN, false);
         
 			}
       // A type with no attributes loses its expand button after the first attempt.
       if(node.Nodes.Count == 0)  
-         TreeViewMessages.SetNodeChecked(node, false);
+         TreeViewMessages.SetNodeHasChildren(node, false);
 		}
 		
 		private void tvObjects_BeforeExpand(object sender, TreeViewCancelEventArgs e)
@@ -594,18 +593,17 @@ namespace Devart.Data.Oracle.Wizards
       private struct TreeViewItem
       {
         /// <summary>
-        /// This layout follows the native TVITEM, with ChildCount holding cchTextMax, CheckedValue
-        /// holding iImage's neighbour cChildren, and ItemParam holding lParam.
+        /// This layout follows the native TVITEM.
         /// </summary>
         public UInt32	Mask;
         public IntPtr	ItemHandle;
         public UInt32	State;
         public UInt32	StateMask;
         [MarshalAs(UnmanagedType.LPStr)] public String	Text;
+        public int		TextMax;
         public int		ImageIndex;
         public int		SelectedImageIndex;
-        public int		ChildCount;
-        public int		CheckedValue;
+        public int		Children;
         public int		ItemParam;
       };
 
@@ -613,7 +611,7 @@ namespace Devart.Data.Oracle.Wizards
       /// The "populated" flag is written to the native cChildren field, so true means "show an
       /// expand button". Nodes without a handle yet are ignored.
       /// </summary>
-      public static void SetNodeChecked(TreeNode tvn, bool populated)
+      public static void SetNodeHasChildren(TreeNode tvn, bool populated)
       {
         if(tvn == null || tvn.Handle == IntPtr.Zero) return;
       
@@ -621,10 +619,10 @@ namespace Devart.Data.Oracle.Wizards
         // The mask lacks TVIF_HANDLE, yet the handle is still set in the item field.
         item.Mask = TreeViewMessages.TVIF_CHILDREN;
         item.ItemHandle = tvn.Handle;
-        item.CheckedValue = populated ? 1 : 0;
+        item.Children = populated ? 1 : 0;
+        item.TextMax = 0;
         item.ImageIndex = 0;
         item.SelectedImageIndex = 0;
-        item.ChildCount = 0;
         item.ItemParam = 0;
         item.Text = "";
         item.State = 0;
@@ -648,10 +646,10 @@ namespace Devart.Data.Oracle.Wizards
         TreeViewItem item = new TreeViewItem();
         item.Mask = TreeViewMessages.TVIF_STATE | TreeViewMessages.TVIF_HANDLE;
         item.ItemHandle = tvn.Handle;
-        item.CheckedValue = 0;
+        item.Children = 0;
+        item.TextMax = 0;
         item.ImageIndex = 0;
         item.SelectedImageIndex = 0;
-        item.ChildCount = 0;
         item.ItemParam = 0;
         item.Text = "";
 				//	Set the node state by setting the state bitmask
@@ -678,10 +676,10 @@ namespace Devart.Data.Oracle.Wizards
         TreeViewItem item = new TreeViewItem();
         item.Mask = TreeViewMessages.TVIF_STATE | TreeViewMessages.TVIF_HANDLE;
         item.ItemHandle = tvn.Handle;
-        item.CheckedValue = 0;
+        item.Children = 0;
+        item.TextMax = 0;
         item.ImageIndex = 0;
         item.SelectedImageIndex = 0;
-        item.ChildCount = 0;
         item.ItemParam = 0;
         item.Text = "";
         item.State = 0;
@@ -717,7 +715,7 @@ namespace Devart.Data.Oracle.Wizards
       public static void SetImageList(TreeView thisTreeView, ImageList imageList)
       {
 				//	Set the control's state image list
-        IntPtr res = TreeViewMessages.SendMessage(thisTreeView.Handle, TVM_SETIMAGELIST, TVSIL_STATE, (UInt32)(int)imageList.Handle);
+        TreeViewMessages.SendMessage(thisTreeView.Handle, TVM_SETIMAGELIST, TVSIL_STATE, (UInt32)(int)imageList.Handle);
       }
     }
 	}
