@@ -118,38 +118,38 @@ namespace Devart.Common.Addin
       // panel, 2 is the description box and 4 is the button.
       foreach (ArrayList list in this.Parts)
       {
-        Control o0 = (Control)list[4];
-        if (o0 is Button)
+        Control button = (Control)list[4];
+        if (button is Button)
         {
           if (hasScrool)
-            o0.Left += delta;
+            button.Left += delta;
 
           if (scrollInVisible)
-            o0.Location = new Point(o0.Location.X - scrollBarWidth, o0.Location.Y);
+            button.Location = new Point(button.Location.X - scrollBarWidth, button.Location.Y);
 
-          o0.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
-          o0.BackColor = SystemColors.ButtonFace;
-          o0.ForeColor = SystemColors.ControlText;
+          button.Anchor = (AnchorStyles.Top | AnchorStyles.Right);
+          button.BackColor = SystemColors.ButtonFace;
+          button.ForeColor = SystemColors.ControlText;
         }
-        Control o1 = (Control)list[1];
-        if (o1 is Panel && o1.Parent != null)
+        Control iconPanel = (Control)list[1];
+        if (iconPanel is Panel && iconPanel.Parent != null)
         {
           if (hasScrool)
-            o1.Parent.Width += delta;
+            iconPanel.Parent.Width += delta;
           if (scrollInVisible)
-            o1.Parent.Size = new Size(o1.Parent.Size.Width - scrollBarWidth,
-              o1.Parent.Size.Height);
-          o1.Parent.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
-          o1.Resize += new EventHandler(Panel_Resize);
+            iconPanel.Parent.Size = new Size(iconPanel.Parent.Size.Width - scrollBarWidth,
+              iconPanel.Parent.Size.Height);
+          iconPanel.Parent.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+          iconPanel.Resize += new EventHandler(Panel_Resize);
         }
-        Control o2 = (Control)list[2];
-        if (o2 is RichTextBox)
+        Control descriptionBox = (Control)list[2];
+        if (descriptionBox is RichTextBox)
         {
           if (hasScrool)
-            o2.Width += delta;
+            descriptionBox.Width += delta;
           if (scrollInVisible)
-            o2.Size = new Size(o2.Size.Width - scrollBarWidth, o2.Size.Height);
-          o2.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
+            descriptionBox.Size = new Size(descriptionBox.Size.Width - scrollBarWidth, descriptionBox.Size.Height);
+          descriptionBox.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right);
         }
       }
     }
@@ -245,8 +245,7 @@ namespace Devart.Common.Addin
 
     #region Properties
     /// <summary>
-    /// Setting the table discards every control and rebuilds the whole grid; x is the row top and y
-    /// the column left.
+    /// Setting the table discards every control and rebuilds the whole grid.
     /// </summary>
     public DataTable DataSource
     {
@@ -265,14 +264,14 @@ namespace Devart.Common.Addin
           wHeader += _Sizes[i];
 
         DataRow rowPrev = null;
-        int x = -1;
-        int y = -1;
+        int top = -1;
+        int left = -1;
         int index = 1;
         int k = 0;
         this._HeaderHeight = 17;
-        headerListView = CreateListView(ref y, ref x, ref k);
+        headerListView = CreateListView(ref left, ref top, ref k);
         this.Controls.Add(headerListView);
-        y += _Sizes[k++];
+        left += _Sizes[k++];
         rowsPanel = new Panel();
         rowsPanel.Enabled = true;
         rowsPanel.Anchor = (AnchorStyles.Top | AnchorStyles.Left);
@@ -286,21 +285,21 @@ namespace Devart.Common.Addin
         bool correctBorderFlag = true;
         ArrayList previousColumns = null;
         this._HeaderHeight = 34;
-        x = -1;
+        top = -1;
         foreach (DataRow row in _Table.Rows)
         {
-          y = -1;
+          left = -1;
           k = 0;
           ArrayList prevPartNums = previousColumns;
           previousColumns = new ArrayList(new Control[ _Sizes.Length]);
-          Panel pan0;
+          Panel projectPanel;
           // A new project cell starts only when the project differs from the previous row;
           // otherwise the existing cell grows by one row height.
           if ((this.Parts.Count == 0) || (!object.Equals(row[VarNameList[k]], rowPrev[VarNameList[k]])))
           {
             if ((this.Parts.Count > 0) && (prevPartNums != null))
               {
-                x += _HeaderHeightBonus;
+                top += _HeaderHeightBonus;
                 if (!correctBorderFlag)
                 {
                   CorrectBordersColors(this.Parts);
@@ -308,40 +307,40 @@ namespace Devart.Common.Addin
                 }
               }
             string text = "";
-            object o0 = row[VarNameList[k]];
-            EnvDTE.Project project = o0 as EnvDTE.Project;
+            object projectCell = row[VarNameList[k]];
+            EnvDTE.Project project = projectCell as EnvDTE.Project;
             if (project != null)
               text = project.Name;
             else
-              if (o0 is string) text = (o0 as string);
-            RichTextBox richTxtBox = AddPanelAndRichTextBox(new Point(y, x), new Size(_Sizes[k] + 1, this._HeaderHeight + 1), new Padding(1, 1, 1, 1), text, out pan0);
+              if (projectCell is string) text = (projectCell as string);
+            RichTextBox richTxtBox = AddPanelAndRichTextBox(new Point(left, top), new Size(_Sizes[k] + 1, this._HeaderHeight + 1), new Padding(1, 1, 1, 1), text, out projectPanel);
             richTxtBox.TabIndex = index++;
-            this.rowsPanel.Controls.Add(pan0);
+            this.rowsPanel.Controls.Add(projectPanel);
           }
           else
           {
-            pan0 = (Panel)prevPartNums[k];
-            pan0.Height += this._HeaderHeight;
+            projectPanel = (Panel)prevPartNums[k];
+            projectPanel.Height += this._HeaderHeight;
           }
-          previousColumns[k] = pan0;
-          y += _Sizes[k];
+          previousColumns[k] = projectPanel;
+          left += _Sizes[k];
           k++;
-          Panel pan1 = new Panel();
-          pan1.BackColor = _BorderColor;
-          pan1.BorderStyle = System.Windows.Forms.BorderStyle.None;
-          pan1.Location = new Point(y, x);
-          pan1.Padding = new Padding(1);
+          Panel borderPanel = new Panel();
+          borderPanel.BackColor = _BorderColor;
+          borderPanel.BorderStyle = System.Windows.Forms.BorderStyle.None;
+          borderPanel.Location = new Point(left, top);
+          borderPanel.Padding = new Padding(1);
           // The border panel spans the Type and Description columns, with one extra pixel so
           // neighbouring borders overlap.
-          pan1.Size = new Size(_Sizes[k] + _Sizes[k + 1] + 1, _HeaderHeight + 1);
-          this.rowsPanel.Controls.Add(pan1);
-          Panel pan2 = new Panel();
-          pan2.Location = new Point(0, 0);
-          pan2.Size = pan1.ClientSize;
-          pan2.Dock = DockStyle.Fill;
-          pan2.BorderStyle = System.Windows.Forms.BorderStyle.None;
-          pan2.BackColor = _RowColor;
-          pan1.Controls.Add(pan2);
+          borderPanel.Size = new Size(_Sizes[k] + _Sizes[k + 1] + 1, _HeaderHeight + 1);
+          this.rowsPanel.Controls.Add(borderPanel);
+          Panel cellPanel = new Panel();
+          cellPanel.Location = new Point(0, 0);
+          cellPanel.Size = borderPanel.ClientSize;
+          cellPanel.Dock = DockStyle.Fill;
+          cellPanel.BorderStyle = System.Windows.Forms.BorderStyle.None;
+          cellPanel.BackColor = _RowColor;
+          borderPanel.Controls.Add(cellPanel);
           PictureBox picture = new PictureBox();
           picture.Enabled = true;
           picture.Size = new Size(16, 16);
@@ -353,18 +352,18 @@ namespace Devart.Common.Addin
           // ends.
           correctBorderFlag = (!useRowColor) ? useRowColor : correctBorderFlag;
           picture.Image = this._ImageList.Images[type];
-          pan2.Controls.Add(picture);
-          previousColumns[k] = pan2;
-          y += _Sizes[k];
+          cellPanel.Controls.Add(picture);
+          previousColumns[k] = cellPanel;
+          left += _Sizes[k];
           k++;
           Point pointRich = new Point(this._Sizes[k - 1], 1);
-          Size sizeTextRich = new Size(this._Sizes[k], pan2.ClientSize.Height);
+          Size sizeTextRich = new Size(this._Sizes[k], cellPanel.ClientSize.Height);
           RichTextBox richTextBox = CreateRichTextBox(pointRich, sizeTextRich, (string)row[VarNameList[k]]);
           richTextBox.Dock = DockStyle.None;
           richTextBox.TabIndex = index++;
-          pan2.Controls.Add(richTextBox);
+          cellPanel.Controls.Add(richTextBox);
           previousColumns[k] = richTextBox;
-          y += _Sizes[k];
+          left += _Sizes[k];
           k++;
           // A nonzero Action adds a Fix button; k is advanced past the zero-width Checked column
           // first.
@@ -374,7 +373,7 @@ namespace Devart.Common.Addin
             Button button = new Button();
             button.Enabled = true;
             button.Size = new Size(40, 20);
-            button.Location = new Point(y + (_Sizes[k] - button.Width) / 2, x + (this._HeaderHeight - button.Height) / 2);
+            button.Location = new Point(left + (_Sizes[k] - button.Width) / 2, top + (this._HeaderHeight - button.Height) / 2);
             button.Text = "Fix";
             button.TabIndex = index++;
             // The row is put in the Tag so that handlers of ValidationChanged can tell which issue
@@ -383,13 +382,13 @@ namespace Devart.Common.Addin
             button.Click += new EventHandler(Button_Click);
             this.rowsPanel.Controls.Add(button);
             previousColumns[k] = button;
-            y += _Sizes[k];
+            left += _Sizes[k];
             k++;
           }
           rowPrev = row;
           prevPartNums = previousColumns;
           this.Parts.Add(previousColumns);
-          x += _HeaderHeight;
+          top += _HeaderHeight;
         }
         if (!correctBorderFlag)
         {
@@ -397,7 +396,7 @@ namespace Devart.Common.Addin
           correctBorderFlag = true;
         }
         {
-          int hHeight = x + 1;
+          int hHeight = top + 1;
           headerListView.Height = (hHeight + _HeaderInsertX);
           headerListView.Width = (wHeader);
           rowsPanel.Height = (hHeight);

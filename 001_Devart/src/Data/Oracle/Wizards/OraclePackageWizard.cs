@@ -719,7 +719,7 @@ namespace Devart.Data.Oracle.Wizards
     private string[] GetNamesOfPackageMethods()
     {
       if (Common.Utils.IsEmpty(_schema) || Common.Utils.IsEmpty(_package))
-        throw new ArgumentException("Schema and package names cannot be empty.");
+        throw new ArgumentException(Message_schemapackage_empty);
 
       // Each overloaded version of a procedure has a distinct non-null overload value in
       // sys.all_arguments, and NVL turns a null into 0 so a non-overloaded procedure appears once
@@ -761,17 +761,17 @@ namespace Devart.Data.Oracle.Wizards
       {
         char[] correctedName = new char[name.Length];
         int curIndex = 0;
-        int cacheCursor = 0;
-        int lastShinny = -2;
+        int keptUnderscores = 0;
+        int lastUnderscore = -2;
         for (int i = 0; i < name.Length; i++)
         {
           if (name[i] == '_')
           {
-            lastShinny = i;
+            lastUnderscore = i;
             if (RemoveUnderscores)
               continue;
             correctedName[curIndex] = name[i];
-            cacheCursor++;
+            keptUnderscores++;
           }
           else
           {
@@ -782,7 +782,7 @@ namespace Devart.Data.Oracle.Wizards
                 case CaseStyle.PascalCase:
                   // In PascalCase a letter right after an underscore is capitalized even when
                   // firstSymbolIsCapital is false, so parameter "P_ID" becomes "pId".
-                  if ((curIndex == 0 || cacheCursor == i + 1) && firstSymbolIsCapital || lastShinny == i - 1)
+                  if ((curIndex == 0 || keptUnderscores == i + 1) && firstSymbolIsCapital || lastUnderscore == i - 1)
                     correctedName[curIndex] = char.ToUpper(name[i], CultureInfo.InvariantCulture);
                   else
                     correctedName[curIndex] = char.ToLower(name[i], CultureInfo.InvariantCulture);
@@ -801,7 +801,7 @@ namespace Devart.Data.Oracle.Wizards
             }
             else if (char.IsDigit(name[i]))
             {
-              if (curIndex == 0 || cacheCursor == i + 1)
+              if (curIndex == 0 || keptUnderscores == i + 1)
                 continue;
               else
                 correctedName[curIndex] = name[i];
