@@ -27,7 +27,7 @@ namespace Devart.Common.Design
 
     protected abstract ConnectionHelperService GetConnectionHelper();
 
-    protected abstract string GetConnectionString();
+    protected abstract string GetDbToolsProviderGuid();
 
     public ScriptEditorForm()
     {
@@ -293,9 +293,9 @@ namespace Devart.Common.Design
     {
       // A provider-specific text view is used when the tools support it; otherwise a plain
       // non-wrapping RichTextBox is the fallback.
-      if (DatabaseTools.IsDbScriptTextComponent((IServiceProvider)site, GetConnectionString()))
+      if (DatabaseTools.IsDbScriptTextComponent((IServiceProvider)site, GetDbToolsProviderGuid()))
         return DatabaseTools.CreateDbScriptTextView(
-          (origScript == null)? null: origScript.Connection, (IServiceProvider)site, GetConnectionString());
+          (origScript == null)? null: origScript.Connection, (IServiceProvider)site, GetDbToolsProviderGuid());
       RichTextBox textBox = new RichTextBox();
       textBox.WordWrap = false;
       return textBox;

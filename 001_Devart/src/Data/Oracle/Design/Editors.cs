@@ -246,7 +246,7 @@ namespace Devart.Data.Oracle.Design {
             return new OracleConnectionHelperService(this.vsServiceProvider, (IIdeProject)null);
         }
 
-        protected override string GetConnectionString() {
+        protected override string GetDbToolsProviderGuid() {
             return OracleDbToolsProviderHelper.Instance.DbToolsProviderGuid;
         }
 

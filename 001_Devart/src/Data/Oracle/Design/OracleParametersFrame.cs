@@ -168,12 +168,12 @@ namespace Devart.Data.Oracle.Design
     /// </summary>
     protected override void ParameterDbTypeChanged(System.Enum dbType)
     {
-      OracleDbType OracleType = (OracleDbType)dbType;
-      bool isObjectParameter = OracleType == OracleDbType.Object || OracleType == OracleDbType.Array || OracleType == OracleDbType.Ref || OracleType == OracleDbType.Table;
+      OracleDbType oracleType = (OracleDbType)dbType;
+      bool isObjectParameter = oracleType == OracleDbType.Object || oracleType == OracleDbType.Array || oracleType == OracleDbType.Ref || oracleType == OracleDbType.Table;
 
       // Array length does not apply to object, ref, collection, Long or LongRaw types. For these
       // the box shows 0, and ArrayLength is reset only for non-object types.
-      edLength.Enabled = !ReadOnly && !isObjectParameter && OracleType != OracleDbType.Long && OracleType != OracleDbType.LongRaw;
+      edLength.Enabled = !ReadOnly && !isObjectParameter && oracleType != OracleDbType.Long && oracleType != OracleDbType.LongRaw;
       lbLength.Enabled = edLength.Enabled;
 
       if (!edLength.Enabled)
@@ -198,10 +198,10 @@ namespace Devart.Data.Oracle.Design
         }
       }
 
-      bool isLob = OracleType == OracleDbType.BFile || OracleType == OracleDbType.Blob || OracleType == OracleDbType.LongRaw || OracleType == OracleDbType.Raw || OracleType == OracleDbType.Cursor;
-      btValue.Enabled = !ReadOnly && OracleType != OracleDbType.Object && !isLob;
+      bool isLob = oracleType == OracleDbType.BFile || oracleType == OracleDbType.Blob || oracleType == OracleDbType.LongRaw || oracleType == OracleDbType.Raw || oracleType == OracleDbType.Cursor;
+      btValue.Enabled = !ReadOnly && oracleType != OracleDbType.Object && !isLob;
       lbObjectTypeName.Enabled = cbObjectTypeName.Enabled = cbAllTypes.Enabled = !ReadOnly && 
-          (OracleType == OracleDbType.Object || OracleType == OracleDbType.Array || OracleType == OracleDbType.Table);
+          (oracleType == OracleDbType.Object || oracleType == OracleDbType.Array || oracleType == OracleDbType.Table);
       if (lbObjectTypeName.Enabled)
       {
         if (!loadingParam)
@@ -216,14 +216,14 @@ namespace Devart.Data.Oracle.Design
 
       // Cursor parameters are forced to Output and their direction cannot be edited. In web mode
       // direction stays editable after all of the above.
-      if (OracleType == OracleDbType.Cursor)
+      if (oracleType == OracleDbType.Cursor)
         cbDirection.SelectedIndex = cbDirection.Items.IndexOf(ParameterDirection.Output);
-      cbDirection.Enabled = !ReadOnly && !(OracleType == OracleDbType.Cursor);
+      cbDirection.Enabled = !ReadOnly && !(oracleType == OracleDbType.Cursor);
       lbDirection.Enabled = cbDirection.Enabled;
 
-      lbSize.Enabled = edSize.Enabled = !ReadOnly && (OracleType == OracleDbType.Char || 
-        OracleType == OracleDbType.NChar || OracleType == OracleDbType.VarChar || 
-        OracleType == OracleDbType.NVarChar || OracleType == OracleDbType.Raw);
+      lbSize.Enabled = edSize.Enabled = !ReadOnly && (oracleType == OracleDbType.Char || 
+        oracleType == OracleDbType.NChar || oracleType == OracleDbType.VarChar || 
+        oracleType == OracleDbType.NVarChar || oracleType == OracleDbType.Raw);
 
       if (webMode)
       {
@@ -696,7 +696,7 @@ namespace Devart.Data.Oracle.Design
             finally
             {
               if (reader != null)
-                ((IDisposable)reader).Dispose();
+                reader.Dispose();
             }
           }
         }
