@@ -147,16 +147,16 @@ public class VsTest
   {
     SitedPackage package = new SitedPackage();
     ShellBroadcastListener listener = new ShellBroadcastListener(package);
-    ShellPackage.wf = null;
+    ShellPackage.ApplicationObject = null;
     listener.OnBroadcastMessage(0, IntPtr.Zero, IntPtr.Zero);
-    Assert.Null(ShellPackage.wf);
+    Assert.Null(ShellPackage.ApplicationObject);
     IdeStandIn.DiskProject project = new IdeStandIn.DiskProject(Path.Combine(Path.GetTempPath(), "vs-test-" + Guid.NewGuid().ToString("N")), "P", "P");
     package.Dte = project.Dte;
     listener.OnBroadcastMessage(0, IntPtr.Zero, IntPtr.Zero);
-    Assert.Same(project.Dte, ShellPackage.wf);
-    ShellPackage.wf = null;
+    Assert.Same(project.Dte, ShellPackage.ApplicationObject);
+    ShellPackage.ApplicationObject = null;
     listener.OnBroadcastMessage(0, IntPtr.Zero, IntPtr.Zero);
-    Assert.Null(ShellPackage.wf);
+    Assert.Null(ShellPackage.ApplicationObject);
   }
 
   [Fact]

@@ -29,13 +29,13 @@ namespace Devart.Common.Vs
 					if (lDTE != null)
 					{
 						// Setup waits until the automation object exists; the second check under
-						// the lock ensures package.g runs at most once.
+						// the lock ensures package.OnDteAvailable runs at most once.
 						lock(syncRoot)
 						{
 							if (!initialized)
 							{
 								initialized = true;
-								package.g();
+								package.OnDteAvailable();
 							}
 						}
 					}

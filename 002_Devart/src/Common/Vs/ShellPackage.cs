@@ -8,12 +8,12 @@ namespace Devart.Common.Vs
 {
   /// <summary>
   /// The provider's IDE package: it describes the provider, and once the IDE's automation object
-  /// exists (the first shell broadcast after it does), runs the setup g once.
+  /// exists (the first shell broadcast after it does), runs the setup OnDteAvailable once.
   /// </summary>
   public abstract class ShellPackage : Package
   {
     /// <summary>The IDE's automation object, once the setup has run.</summary>
-    public static object wf;
+    public static object ApplicationObject;
 
     protected AddinHelperBase CAddinHelper;
     protected DTE DTE;
@@ -33,10 +33,10 @@ namespace Devart.Common.Vs
         shell.AdviseBroadcastMessages(new ShellBroadcastListener(this), out broadcastCookie);
     }
 
-    /// <summary>The setup that needs the automation object: it is kept in wf and the add-in helper is made for it.</summary>
-    internal void g()
+    /// <summary>The setup that needs the automation object: it is kept in ApplicationObject and the add-in helper is made for it.</summary>
+    internal void OnDteAvailable()
     {
-      wf = ((IServiceProvider)this).GetService(typeof(DTE));
+      ApplicationObject = ((IServiceProvider)this).GetService(typeof(DTE));
       AddinHelperBase helper = AddinHelper;
     }
   }

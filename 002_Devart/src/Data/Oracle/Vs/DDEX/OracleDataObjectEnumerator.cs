@@ -57,9 +57,9 @@ namespace Devart.Data.Oracle.Vs.DDEX
 
       // Only when called from inside the Data Source wizard's Finish step, the active project gets
       // a reference to the Devart.Common assembly.
-      if ((System.Environment.StackTrace.IndexOf("Microsoft.VSDesigner.Data.DataSourceWizard.DataSourceWizard.Finish()")) != -1 && OracleDataProviderPackage.wf != null)
+      if ((System.Environment.StackTrace.IndexOf("Microsoft.VSDesigner.Data.DataSourceWizard.DataSourceWizard.Finish()")) != -1 && OracleDataProviderPackage.ApplicationObject != null)
       {
-        object[] projects = (OracleDataProviderPackage.wf as _DTE).ActiveSolutionProjects as object[];
+        object[] projects = (OracleDataProviderPackage.ApplicationObject as _DTE).ActiveSolutionProjects as object[];
         if (projects.Length > 0)
         {
           VsIdeProject vsIdeProject = new VsIdeProject(projects[0] as EnvDTE.Project);
@@ -76,7 +76,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
           
         // Collection names are matched case-insensitively, except "ViewColumns", which must match
         // exactly.
-        string ret = parameters[0].ToString();
+        string collectionName = parameters[0].ToString();
 				string[] restrictions = null;
 				if (restrictionsObj != null)
 				{
@@ -85,7 +85,7 @@ namespace Devart.Data.Oracle.Vs.DDEX
 						restrictions[i] = restrictionsObj[i] as string;
 				}
 
-				if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "root")
+				if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "root")
 				{
           // The root node describes the connection itself: User and Schema both hold the
           // upper-cased user id.
@@ -103,19 +103,19 @@ namespace Devart.Data.Oracle.Vs.DDEX
 					table.Rows.Add(values.ToArray());
           return new AdoDotNetDataTableReader(table);
 				}
-				if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "procedures")
-					table = GetProcedures(conn, ret, ProcType.Procedure, restrictions);
-				else if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "functions")
-					table = GetProcedures(conn, ret, ProcType.Function, restrictions);
-				else if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "packageprocedures")
+				if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "procedures")
+					table = GetProcedures(conn, collectionName, ProcType.Procedure, restrictions);
+				else if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "functions")
+					table = GetProcedures(conn, collectionName, ProcType.Function, restrictions);
+				else if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "packageprocedures")
 				{
 					// Two restrictions become three, with "%" as the procedure name, so packaged
 					// procedures and functions match by any name.
 					if (restrictions.Length == 2)
 						restrictions = new string[] { restrictions[0], restrictions[1], "%" };
-					table = GetProcedures(conn, ret, ProcType.Procedure | ProcType.Function, restrictions);
+					table = GetProcedures(conn, collectionName, ProcType.Procedure | ProcType.Function, restrictions);
 				}
-				else if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "packageobjects")
+				else if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "packageobjects")
 				{
 					// With no package given, "%.%" matches any package member; a single dotted
 					// identifier gets ".%" appended so it is read as a package with any member.
@@ -131,20 +131,20 @@ namespace Devart.Data.Oracle.Vs.DDEX
 						}
 					}
 
-					table = GetProcedures(conn, ret, ProcType.Procedure | ProcType.Function, restrictions);
+					table = GetProcedures(conn, collectionName, ProcType.Procedure | ProcType.Function, restrictions);
 				}
-				else if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "indexes")
-					table = GetIndexes(conn, ret, IndexType.NonUnique | IndexType.Unique, restrictions[0], restrictions[1], restrictions[2]);
-				else if (ret.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "primarykeys")
-					table = GetIndexes(conn, ret, IndexType.PrimaryKey, restrictions[0], restrictions[1], restrictions[2]);
-				else if (ret.ToLower() == "procedurecolumns")
+				else if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "indexes")
+					table = GetIndexes(conn, collectionName, IndexType.NonUnique | IndexType.Unique, restrictions[0], restrictions[1], restrictions[2]);
+				else if (collectionName.ToLower(System.Globalization.CultureInfo.InvariantCulture) == "primarykeys")
+					table = GetIndexes(conn, collectionName, IndexType.PrimaryKey, restrictions[0], restrictions[1], restrictions[2]);
+				else if (collectionName.ToLower() == "procedurecolumns")
 					table = GetProcedureColumns(conn, restrictions, true);
-				else if (ret.ToLower() == "arguments")
+				else if (collectionName.ToLower() == "arguments")
 					table = GetProcedureParameters(conn, restrictions);
-				else if (ret == "ViewColumns" && restrictions[restrictions.Length - 1] == null)
+				else if (collectionName == "ViewColumns" && restrictions[restrictions.Length - 1] == null)
 					return null;
 				else
-					table = conn.GetSchema(ret, restrictions);
+					table = conn.GetSchema(collectionName, restrictions);
 
 				return new AdoDotNetDataTableReader(table);
 			}
@@ -166,8 +166,8 @@ namespace Devart.Data.Oracle.Vs.DDEX
 			else
 				owner = "'" + EscapeLiteral(OracleUtils.UnQuote(owner)) + "'";
 
-			string _procedureName = restrictions[1];
-			string procedureName = _procedureName;
+			string requestedName = restrictions[1];
+			string procedureName = requestedName;
 			string packageName = null;
 			// "PKG.PROC" is split into package and procedure only when the first part needs no
 			// quoting.
@@ -208,15 +208,15 @@ namespace Devart.Data.Oracle.Vs.DDEX
 
 			// Placeholders: {0} owner, {1} package, {2} procedure, {3} argument name, {4} the
 			// overload filter.
-			OracleDataAdapter dp = new OracleDataAdapter(string.Format(sql, owner, packageName, procedureName, argName, overload > 0 ? "OVERLOAD = " + overload.ToString() : "OVERLOAD IS NULL"), conn);
+			OracleDataAdapter adapter = new OracleDataAdapter(string.Format(sql, owner, packageName, procedureName, argName, overload > 0 ? "OVERLOAD = " + overload.ToString() : "OVERLOAD IS NULL"), conn);
 			DataTable table = new DataTable("Arguments");
-      dp.Fill(table);
+      adapter.Fill(table);
 			
 			// Puts the name back as the caller passed it, with package and ":n" suffix, so rows
 			// match the requesting node.
 			for (int i = 0; i < table.Rows.Count; i++)
 			{
-				table.Rows[i]["Procedure"] = _procedureName;
+				table.Rows[i]["Procedure"] = requestedName;
 			}
 
 			return table;
@@ -373,9 +373,9 @@ namespace Devart.Data.Oracle.Vs.DDEX
         }
         else
         {
-          CommandHolder dlg = new CommandHolder();
-          dlg.Command = cmd;
-          CommandEditorDialog parDlg = new CommandEditorDialog(dlg);
+          CommandHolder holder = new CommandHolder();
+          holder.Command = cmd;
+          CommandEditorDialog parDlg = new CommandEditorDialog(holder);
           parDlg.Text = MessageTitle;
           if (parDlg.ShowDialog() == DialogResult.Cancel)
             return table;
@@ -440,10 +440,10 @@ namespace Devart.Data.Oracle.Vs.DDEX
 			if (schemaName == null)
 				return "";
 
-			string str = " " + fieldName + "= '" + EscapeLiteral(schemaName) + "' ";
+			string clause = " " + fieldName + "= '" + EscapeLiteral(schemaName) + "' ";
 			if (addAND)
-				str = " AND" + str;
-			return str;
+				clause = " AND" + clause;
+			return clause;
 		}
 
 		private static string GetStoredIndexSql(IndexType indexType, string schemaName, string tableName, string indexName)
@@ -454,13 +454,13 @@ namespace Devart.Data.Oracle.Vs.DDEX
 
 			// Indexed by IndexType flag value: 1 non-unique (1 or 5), 2 unique (2 or 6), 3 either
 			// (1 or 2), 4 primary key (>3), 5 not unique-only, 6 not non-unique-only.
-			string[] strArray = new string[] { "", "IN (1,5)", "IN (2,6)", " IN(1, 2)", "> 3", "<> 2", "<> 1" };
+			string[] typeConditions = new string[] { "", "IN (1,5)", "IN (2,6)", " IN(1, 2)", "> 3", "<> 2", "<> 1" };
 
-			string s = "";
-			string s1 = "";
+			string filter = "";
+			string typeFilter = "";
 
 			if (tableName != null && tableName.Length > 0)
-				s = "I.TABLE_NAME LIKE '" + EscapeLiteral(tableName) + "'";
+				filter = "I.TABLE_NAME LIKE '" + EscapeLiteral(tableName) + "'";
 
 			switch (indexType)
 			{
@@ -469,18 +469,18 @@ namespace Devart.Data.Oracle.Vs.DDEX
 					break;
 
 				default:
-					s1 = " where \"IndexType\" " + strArray[(int)indexType] + " ";
+					typeFilter = " where \"IndexType\" " + typeConditions[(int)indexType] + " ";
 					break;
 			}
 
 
-			s += OracleDataObjectEnumerator.GetShemaWhereClouse(schemaName, "I.OWNER", s != "");
+			filter += OracleDataObjectEnumerator.GetShemaWhereClouse(schemaName, "I.OWNER", filter != "");
 			if (indexName != null)
-				s += OracleDataObjectEnumerator.GetShemaWhereClouse(indexName, "I.INDEX_NAME", s != "");
+				filter += OracleDataObjectEnumerator.GetShemaWhereClouse(indexName, "I.INDEX_NAME", filter != "");
 
-			if (s != "")
-				s += " AND ";
-			return String.Format(sql, s, s1);
+			if (filter != "")
+				filter += " AND ";
+			return String.Format(sql, filter, typeFilter);
 		}
 
 		/// <summary>
@@ -491,69 +491,69 @@ namespace Devart.Data.Oracle.Vs.DDEX
 		private static string GetStoredProcedureSql(ProcType procType, string schemaName, string packageName, string procedureName)
 		{
 			const string sql = "{0} SELECT OWNER \"Schema\", PACKAGE_NAME \"Package\", OBJECT_NAME \"Name\", OVERLOAD \"Overload\"  FROM sys.all_arguments {1} GROUP BY OWNER, OBJECT_NAME, PACKAGE_NAME, OVERLOAD {2} ";
-			string sql1 = "";
+			string standaloneSql = "";
 			if ((procType & (ProcType.Procedure | ProcType.Function)) == 0 || (procType & ProcType.Procedure) > 0)
 			{
 				if (packageName == null)
 				{
-					sql1 = "SELECT O.OWNER \"Schema\", '' \"Package\", O.OBJECT_NAME \"Name\", NULL \"Overload\"  FROM  sys.all_objects o   WHERE o.OBJECT_TYPE='PROCEDURE' AND ";
+					standaloneSql = "SELECT O.OWNER \"Schema\", '' \"Package\", O.OBJECT_NAME \"Name\", NULL \"Overload\"  FROM  sys.all_objects o   WHERE o.OBJECT_TYPE='PROCEDURE' AND ";
 					if (procedureName != null && procedureName.Length > 0)
-						sql1 += " o.object_name LIKE '" + EscapeLiteral(procedureName) + "' AND ";
+						standaloneSql += " o.object_name LIKE '" + EscapeLiteral(procedureName) + "' AND ";
 					if (schemaName != null)
-						sql1 += " o.OWNER='" + EscapeLiteral(schemaName) + "' AND ";
+						standaloneSql += " o.OWNER='" + EscapeLiteral(schemaName) + "' AND ";
 
-					sql1 +=
+					standaloneSql +=
 						@"  NOT EXISTS (     SELECT a.OBJECT_ID FROM sys.all_arguments a WHERE a.OWNER=o.OWNER AND a.OBJECT_NAME=o.OBJECT_NAME AND a.OBJECT_ID=o.OBJECT_ID   )   UNION ";
 				}
 			}
 
-			string s2 = "";
+			string whereClause = "";
 			if (schemaName != null)
-				s2 = " OWNER='" + EscapeLiteral(schemaName) + "' ";
+				whereClause = " OWNER='" + EscapeLiteral(schemaName) + "' ";
 
 			if (procedureName != null && procedureName.Length > 0)
 			{
-				if (s2 != "")
-					s2 += " AND ";
-				s2 += " object_name LIKE '" + EscapeLiteral(procedureName) + "' ";
+				if (whereClause != "")
+					whereClause += " AND ";
+				whereClause += " object_name LIKE '" + EscapeLiteral(procedureName) + "' ";
 			}
-			if (s2 != "")
-				s2 = " WHERE " + s2;
+			if (whereClause != "")
+				whereClause = " WHERE " + whereClause;
 
 
-			string s3;
+			string havingClause;
 			if ((procType & (ProcType.Procedure | ProcType.Function)) == 0 ||
 				(procType & (ProcType.Procedure | ProcType.Function)) == (ProcType.Procedure | ProcType.Function))
 			{
-				s3 = "";
+				havingClause = "";
 			}
 			else if ((procType & ProcType.Procedure) != 0)
 			{
 				// A function's return value has position 0, so MIN(POSITION)=1 means a procedure
 				// and 0 a function.
-				s3 = " MIN(POSITION)=1  ";
+				havingClause = " MIN(POSITION)=1  ";
 			}
 			else
 			{
-				s3 = " MIN(POSITION)=0  ";
+				havingClause = " MIN(POSITION)=0  ";
 			}
 
-			if (s3 != "")
-				s3 += " AND ";
+			if (havingClause != "")
+				havingClause += " AND ";
 
 			// "%" means any package, null means standalone only, and other values are matched with
 			// LIKE.
 			if (packageName == "%")
-				s3 += " PACKAGE_NAME IS NOT NULL ";
+				havingClause += " PACKAGE_NAME IS NOT NULL ";
 			else if (packageName == null)
-				s3 += " PACKAGE_NAME IS NULL ";
+				havingClause += " PACKAGE_NAME IS NULL ";
 			else
-				s3 += " PACKAGE_NAME LIKE '" + EscapeLiteral(packageName) + "' ";
+				havingClause += " PACKAGE_NAME LIKE '" + EscapeLiteral(packageName) + "' ";
 
-			if (s3 != "")
-				s3 = " HAVING " + s3;
+			if (havingClause != "")
+				havingClause = " HAVING " + havingClause;
 
-			return string.Format(sql, sql1, s2, s3);
+			return string.Format(sql, standaloneSql, whereClause, havingClause);
 		}
 
 		private static DataTable GetProcedures(OracleConnection connection, string tableName, ProcType procType, string[] restrictions)
@@ -594,9 +594,9 @@ namespace Devart.Data.Oracle.Vs.DDEX
 				sName = restrictions[2];
 			}
 
-			OracleDataAdapter cmd = new OracleDataAdapter(OracleDataObjectEnumerator.GetStoredProcedureSql(procType, schemaName, packageName, sName), connection);
+			OracleDataAdapter adapter = new OracleDataAdapter(OracleDataObjectEnumerator.GetStoredProcedureSql(procType, schemaName, packageName, sName), connection);
 			DataTable table = new DataTable(tableName);
-			cmd.Fill(table);
+			adapter.Fill(table);
 
 			table.Columns.Add("FullName");
 
@@ -608,12 +608,12 @@ namespace Devart.Data.Oracle.Vs.DDEX
 				// on query row order.
 				if (row["Package"] != DBNull.Value)
 				{
-					string ol = row["Overload"] as string;
-					if (ol != null && ol != null)
+					string overload = row["Overload"] as string;
+					if (overload != null)
 					{
-						string nm = row["Name"] as string;
-						row["Name"] = nm + ":" + ol;
-						if (i > 0 && (table.Rows[i - 1]["Overload"] as string) == "1" && (table.Rows[i - 1]["Name"] as string) == nm
+						string name = row["Name"] as string;
+						row["Name"] = name + ":" + overload;
+						if (i > 0 && (table.Rows[i - 1]["Overload"] as string) == "1" && (table.Rows[i - 1]["Name"] as string) == name
 							&& (table.Rows[i - 1]["Package"] as string) == (row["Package"] as string)
 							&& (table.Rows[i - 1]["Schema"] as string) == (row["Schema"] as string))
 							table.Rows[i - 1]["Name"] = table.Rows[i - 1]["Name"] + ":1";
@@ -638,9 +638,9 @@ namespace Devart.Data.Oracle.Vs.DDEX
 
 		private static DataTable GetIndexes(OracleConnection connection, string dataSetName, IndexType indexType, string schemaName, string tableName, string indexName)
 		{
-			OracleDataAdapter cmd = new OracleDataAdapter(OracleDataObjectEnumerator.GetStoredIndexSql(indexType, schemaName, tableName, indexName), connection);
+			OracleDataAdapter adapter = new OracleDataAdapter(OracleDataObjectEnumerator.GetStoredIndexSql(indexType, schemaName, tableName, indexName), connection);
 			DataTable table = new DataTable(dataSetName);
-			cmd.Fill(table);
+			adapter.Fill(table);
 			return table;
 		}
 
