@@ -306,7 +306,7 @@ namespace Devart.Data.Oracle.Web
 			/// Guards against re-entry: if the base paging call executes a reader on this same
 			/// command, that inner call runs unpaged instead of recursing.
 			/// </summary>
-			private bool InOpenReader;
+			private bool inOpenReader;
 			public OpenReaderCommand(OracleDataSource dataSource)
 			{
 				this.dataSource = dataSource;
@@ -317,10 +317,10 @@ namespace Devart.Data.Oracle.Web
 			/// </summary>
 			protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
 			{
-				if (InOpenReader)
+				if (inOpenReader)
 					return base.ExecuteDbDataReader(behavior);
 
-				InOpenReader = true;
+				inOpenReader = true;
 				try
 				{
 					// For example, startRecord 20 with maximumRows 10 asks the server for rows 20
@@ -334,7 +334,7 @@ namespace Devart.Data.Oracle.Web
 				{
 					// Reset in finally so that a failed execution does not leave the command stuck
 					// in unpaged mode.
-					InOpenReader = false;
+					inOpenReader = false;
 				}
 			}			
 		}
@@ -374,7 +374,7 @@ namespace Devart.Data.Oracle.Web
 						SetRecordCountCommand(new OracleCommand("select count(*) from (" + args.Command.CommandText + ")", (OracleConnection)args.Command.Connection));
 						
 						// Parse SelectCommand Text.
-						OracleSelectStatement selectStatement = OracleSelectStatement.Parse(args.Command.CommandText.ToString(), Devart.Common.ParserBehavior.SupportAll);
+						OracleSelectStatement selectStatement = OracleSelectStatement.Parse(args.Command.CommandText, Devart.Common.ParserBehavior.SupportAll);
 
 						// An empty sort expression keeps the query's own ORDER BY; otherwise the
 						// existing ordering is dropped and replaced, not appended to.

@@ -39,7 +39,7 @@ namespace Devart.Data.Oracle.Web.Providers
         /// </summary>
         protected override void ApplyParameterInfo(DbParameter parameter, DbType dbType, object value)
         {
-            OracleParameter oracleParam = (OracleParameter)(DbParameter)parameter;
+            OracleParameter oracleParam = (OracleParameter)parameter;
             switch (dbType)
             {
                 case DbType.DateTime:
