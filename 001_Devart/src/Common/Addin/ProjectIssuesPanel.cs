@@ -334,13 +334,13 @@ namespace Devart.Common.Addin
           // neighbouring borders overlap.
           borderPanel.Size = new Size(_Sizes[k] + _Sizes[k + 1] + 1, _HeaderHeight + 1);
           this.rowsPanel.Controls.Add(borderPanel);
-          Panel cellPanel = new Panel();
-          cellPanel.Location = new Point(0, 0);
-          cellPanel.Size = borderPanel.ClientSize;
-          cellPanel.Dock = DockStyle.Fill;
-          cellPanel.BorderStyle = System.Windows.Forms.BorderStyle.None;
-          cellPanel.BackColor = _RowColor;
-          borderPanel.Controls.Add(cellPanel);
+          Panel iconPanel = new Panel();
+          iconPanel.Location = new Point(0, 0);
+          iconPanel.Size = borderPanel.ClientSize;
+          iconPanel.Dock = DockStyle.Fill;
+          iconPanel.BorderStyle = System.Windows.Forms.BorderStyle.None;
+          iconPanel.BackColor = _RowColor;
+          borderPanel.Controls.Add(iconPanel);
           PictureBox picture = new PictureBox();
           picture.Enabled = true;
           picture.Size = new Size(16, 16);
@@ -352,16 +352,16 @@ namespace Devart.Common.Addin
           // ends.
           correctBorderFlag = (!useRowColor) ? useRowColor : correctBorderFlag;
           picture.Image = this._ImageList.Images[type];
-          cellPanel.Controls.Add(picture);
-          previousColumns[k] = cellPanel;
+          iconPanel.Controls.Add(picture);
+          previousColumns[k] = iconPanel;
           left += _Sizes[k];
           k++;
           Point pointRich = new Point(this._Sizes[k - 1], 1);
-          Size sizeTextRich = new Size(this._Sizes[k], cellPanel.ClientSize.Height);
+          Size sizeTextRich = new Size(this._Sizes[k], iconPanel.ClientSize.Height);
           RichTextBox richTextBox = CreateRichTextBox(pointRich, sizeTextRich, (string)row[VarNameList[k]]);
           richTextBox.Dock = DockStyle.None;
           richTextBox.TabIndex = index++;
-          cellPanel.Controls.Add(richTextBox);
+          iconPanel.Controls.Add(richTextBox);
           previousColumns[k] = richTextBox;
           left += _Sizes[k];
           k++;
